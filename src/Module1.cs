@@ -1,0 +1,1092 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.IO;
+using System.Net.Security;
+using System.Net.Sockets;
+using Boomer;
+
+#pragma warning disable 1634, 1691
+
+// This module implements C++ concepts and constructs in C#.
+
+internal partial class Module1
+{
+    /// <summary>
+    /// Offset 0 holds the value of an allocated GCHandle. Setting Target keeps that value, so the
+    /// stored word stays valid.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe dd* AssignHandleTarget(dd* i_ptrThis, ValueType i_objTarget)
+    {
+        nint ptrthis = new IntPtr(*(Int32*)i_ptrThis);
+        GCHandle ptrthis2 = (GCHandle)ptrthis;
+        ptrthis2.Target = i_objTarget;
+        return i_ptrThis;
+    }
+
+    /// <summary>
+    /// The level is zeroed before the handle is closed, and the handle is zeroed afterwards, so a
+    /// second call closes nothing.
+    /// </summary>
+    internal static unsafe void TurnOffDebug()
+    {
+        g_intDebugLevel = 0;
+        if (m_udtDebugLock != null)
+        {
+            CloseHandle(m_udtDebugLock);
+            m_udtDebugLock = 0;
+        }
+    }
+
+    /// <summary>
+    /// drd runs whatever the flag holds. Bit 0 decides whether the memory is also freed, and the
+    /// same pointer is returned either way.
+    /// </summary>
+    internal static unsafe void* DemolishXFileSpec(XFileSpec* i_ptrThis, UInt32 i_dblDeleteFlag)
+    {
+        drd(i_ptrThis);
+        if ((i_dblDeleteFlag & 0x1) != 0u)
+        {
+            delete((void*)i_ptrThis);
+        }
+        return (void*)i_ptrThis;
+    }
+
+    /// <summary>
+    /// Offset 0 holds 0 here, and 3 in the overloads that take an ie left side and store it at +4.
+    /// Offset 12 holds 1 when a single char sits at +16, and 2 when +16 and +20 hold the two values
+    /// taken from the right-hand side.
+    /// </summary>
+    internal static unsafe ie* CategorizedBinaryOp(ie* __result, StrCatSeed* i_seedLHS, std.z* i_strRHS)
+    {
+        *(int*)__result = 0;
+        *(int*)((byte*)__result + 12) = 2;
+        *(int*)((byte*)__result + 16) = (int)fab(i_strRHS);
+        *(int*)((byte*)__result + 20) = (int)faa(i_strRHS);
+        return __result;
+    }
+
+    internal static unsafe ie* CategorizedBinaryOp(ie* __result, ie* i_scatLHS, sbyte i_chrRHS)
+    {
+        *(int*)__result = 3;
+        *(int*)((byte*)__result + 4) = (int)i_scatLHS;
+        *(int*)((byte*)__result + 12) = 1;
+        *((sbyte*)__result + 16) = i_chrRHS;
+        return __result;
+    }
+
+    internal static unsafe ie* CategorizedBinaryOp(ie* __result, ie* i_scatLHS, std.z* i_strRHS)
+    {
+        *(int*)__result = 3;
+        *(int*)((byte*)__result + 4) = (int)i_scatLHS;
+        *(int*)((byte*)__result + 12) = 2;
+        *(int*)((byte*)__result + 16) = (int)fab(i_strRHS);
+        *(int*)((byte*)__result + 20) = (int)faa(i_strRHS);
+        return __result;
+    }
+
+    internal static unsafe ie* CategorizedBinaryOp(ie* __result, ie* i_scatLHS, sbyte* i_cptrRHS)
+    {
+        *(int*)__result = 3;
+        *(int*)((byte*)__result + 4) = (int)i_scatLHS;
+        *(int*)((byte*)__result + 12) = 2;
+        *(int*)((byte*)__result + 16) = (int)ezv(i_cptrRHS);
+        *(int*)((byte*)__result + 20) = (int)i_cptrRHS;
+        return __result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsMultiVarEmpty(clsMultiVar* i_mvarThis)
+    {
+        return *(int*)((byte*)i_mvarThis + 24) == 0;
+    }
+
+    internal static unsafe void DemolishclsMultiVar(clsMultiVar* i_ptrThis)
+    {
+        dsc((std.ay*)i_ptrThis);
+    }
+
+    internal static unsafe std.cj* GetRefToUString(clsSingleVar* i_theVar)
+    {
+        return (std.cj*)((byte*)i_theVar + 4);
+    }
+
+    internal static unsafe clsMultiVar* GetRefToMV(clsSingleVar* i_theVar)
+    {
+        return (clsMultiVar*)((byte*)i_theVar + 104);
+    }
+
+    /// <summary>
+    /// The tag is set to 0 before the slots are reset and to 2 only afterwards, and the names at +4
+    /// and +32 are kept. The other InitializeMV* methods follow the same order with tags 3, 5, 6
+    /// and 7.
+    /// </summary>
+    internal static unsafe void InitializeMVLng(clsSingleVar* i_theVar, Int32 i_lngValue)
+    {
+        *(int*)i_theVar = 0;
+        ezr((std.cj*)((byte*)i_theVar + 60));
+        *(int*)((byte*)i_theVar + 88) = 0;
+        *(double*)((byte*)i_theVar + 96) = 0.0;
+        dsc((std.ay*)((byte*)i_theVar + 104));
+        dxv((std.ck*)((byte*)i_theVar + 132));
+        *(int*)i_theVar = 2;
+        *(int*)((byte*)i_theVar + 88) = i_lngValue;
+    }
+
+    internal static unsafe void InitializeMVDbl(clsSingleVar* i_theVar, double i_dblValue)
+    {
+        *(int*)i_theVar = 0;
+        ezr((std.cj*)((byte*)i_theVar + 60));
+        *(int*)((byte*)i_theVar + 88) = 0;
+        *(double*)((byte*)i_theVar + 96) = 0.0;
+        dsc((std.ay*)((byte*)i_theVar + 104));
+        dxv((std.ck*)((byte*)i_theVar + 132));
+        *(int*)i_theVar = 3;
+        *(double*)((byte*)i_theVar + 96) = i_dblValue;
+    }
+
+    internal static unsafe void InitializeMVMV(clsSingleVar* i_theVar, clsMultiVar* i_mvarValue)
+    {
+        *(int*)i_theVar = 0;
+        ezr((std.cj*)((byte*)i_theVar + 60));
+        *(int*)((byte*)i_theVar + 88) = 0;
+        *(double*)((byte*)i_theVar + 96) = 0.0;
+        clsSingleVar* ptrMvVarValue = (clsSingleVar*)((byte*)i_theVar + 104);
+        dsc((std.ay*)ptrMvVarValue);
+        dxv((std.ck*)((byte*)i_theVar + 132));
+        *(int*)i_theVar = 5;
+        edn((clsMultiVar*)ptrMvVarValue, i_mvarValue);
+    }
+
+    internal static unsafe void InitializeMVUStr(clsSingleVar* i_theVar, std.cj* i_ustrValue)
+    {
+        *(int*)i_theVar = 0;
+        ezr((std.cj*)((byte*)i_theVar + 60));
+        *(int*)((byte*)i_theVar + 88) = 0;
+        *(double*)((byte*)i_theVar + 96) = 0.0;
+        dsc((std.ay*)((byte*)i_theVar + 104));
+        clsSingleVar* ptrCollValue = (clsSingleVar*)((byte*)i_theVar + 132);
+        dxv((std.ck*)ptrCollValue);
+        *(int*)i_theVar = 6;
+        exr((std.ck*)ptrCollValue, i_ustrValue);
+    }
+
+    internal static unsafe void InitializeMVDT(clsSingleVar* i_theVar, clsDateTime* i_dtValue)
+    {
+        *(int*)i_theVar = 0;
+        ezr((std.cj*)((byte*)i_theVar + 60));
+        *(int*)((byte*)i_theVar + 88) = 0;
+        *(double*)((byte*)i_theVar + 96) = 0.0;
+        dsc((std.ay*)((byte*)i_theVar + 104));
+        dxv((std.ck*)((byte*)i_theVar + 132));
+        *(int*)i_theVar = 7;
+        ebs((clsDateTime*)((byte*)i_theVar + 156), i_dtValue);
+    }
+
+    /// <summary>
+    /// Resets every value slot and leaves tag 0. The names at +4 and +32 are reset only when
+    /// i_bolClearName is true.
+    /// </summary>
+    internal static unsafe void InitializeSingleVar(clsSingleVar* i_theVar, [MarshalAs(UnmanagedType.U1)] bool i_bolClearName)
+    {
+        *(int*)i_theVar = 0;
+        if (i_bolClearName)
+        {
+            ezr((std.cj*)((byte*)i_theVar + 4));
+            ezr((std.cj*)((byte*)i_theVar + 32));
+        }
+        ezr((std.cj*)((byte*)i_theVar + 60));
+        *(int*)((byte*)i_theVar + 88) = 0;
+        *(double*)((byte*)i_theVar + 96) = 0.0;
+        dsc((std.ay*)((byte*)i_theVar + 104));
+        dxv((std.ck*)((byte*)i_theVar + 132));
+    }
+
+    /// <summary>
+    /// Tags 1..7 map to cases 0..6, and tag 0 or any other value gives 0. The InitializeMV* methods
+    /// set 2 for long, 3 for double, 5 for multi-var, 6 for the vector at +132 and 7 for the date
+    /// at +156.
+    /// </summary>
+    internal static unsafe Int32 MVToLng(clsSingleVar* i_theVar)
+    {
+        int lngResult = 0;
+        switch ((*(int*)i_theVar) - 1)
+        {
+        case 0:
+            // wcstol with base 0 takes the base from the prefix: "0x1A" gives 26, "010" gives 8,
+            // and text with no leading number gives 0.
+            lngResult = wcstol(ezs((std.cj*)((byte*)i_theVar + 60)), 0, 0);
+            break;
+        case 1:
+            lngResult = *(int*)((byte*)i_theVar + 88);
+            break;
+        case 2:
+            // The cast truncates toward zero, so 2.9 gives 2 and -2.9 gives -2.
+            lngResult = (Int32)(*(double*)((byte*)i_theVar + 96));
+            break;
+        case 3:
+            lngResult = wcstol(ezs((std.cj*)((byte*)i_theVar + 60)), 0, 0);
+            break;
+        case 4:
+            // This word lies inside the block at +104 returned by GetRefToMV. It is the same word
+            // IsMultiVarEmpty reads (104 + 24 = 128).
+            lngResult = *(int*)((byte*)i_theVar + 128);
+            break;
+        case 5:
+            // Element count of the vector at +132: the byte distance from +144 to +148 divided by
+            // 28. For example, 84 bytes gives 3.
+            lngResult = (*(int*)((byte*)i_theVar + 132 + 16) - *(int*)((byte*)i_theVar + 132 + 12)) / 28;
+            break;
+        case 6:
+            lngResult = (Int32)ebl((clsDateTime*)((byte*)i_theVar + 156));
+            break;
+        }
+        return lngResult;
+    }
+
+    /// <summary>
+    /// Same tag mapping as MVToLng.
+    /// </summary>
+    internal static unsafe double MVToDbl(clsSingleVar* i_theVar)
+    {
+        double dblResult = 0;
+        switch ((*(int*)i_theVar) - 1)
+        {
+        case 0:
+            dblResult = wcstod(ezs((std.cj*)((byte*)i_theVar + 60)), 0);
+            break;
+        case 1:
+            dblResult = *(int*)((byte*)i_theVar + 88);
+            break;
+        case 2:
+            dblResult = *(double*)((byte*)i_theVar + 96);
+            break;
+        case 3:
+            dblResult = wcstod(ezs((std.cj*)((byte*)i_theVar + 60)), 0);
+            break;
+        case 4:
+            // Here the word is read as unsigned, so -1 becomes 4294967295.0, while MVToLng returns
+            // -1 for the same value.
+            dblResult = (uint)(*(int*)((byte*)i_theVar + 128));
+            break;
+        case 5:
+            dblResult = (uint)((*(int*)((byte*)i_theVar + 132 + 16) - *(int*)((byte*)i_theVar + 132 + 12)) / 28);
+            break;
+        case 6:
+            dblResult = ebl((clsDateTime*)((byte*)i_theVar + 156));
+            break;
+        }
+        return dblResult;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IteratorNotEqual(std.ay.az* i_iterLHS, std.ay.az* i_iterRHS)
+    {
+        uint ptrContainer = (uint)(*(int*)i_iterLHS);
+        // Both iterators must carry the same non-null container word at offset 0, or the
+        // invalid-parameter handler is called. The position words at offset 4 are compared after
+        // that.
+        if (ptrContainer == 0u || (int)ptrContainer != *(int*)i_iterRHS)
+        {
+            _invalid_parameter_noinfo();
+        }
+        return *(int*)((byte*)i_iterLHS + 4) != *(int*)((byte*)i_iterRHS + 4);
+    }
+
+    /// <summary>
+    /// A null _Ptr sets the flag before returning, so finally frees nothing. If dqo throws, the
+    /// flag stays false and _Ptr goes back through delete before the exception leaves.
+    /// </summary>
+    internal static unsafe void ConstructSingleVar(std.dq* i_ptrThis, clsSingleVar* _Ptr, clsSingleVar* _Val)
+    {
+        void* ptrMemory = (void*)_Ptr;
+        bool bolConstructed = false;
+        try
+        {
+            if (_Ptr == null)
+            {
+                bolConstructed = true;
+                return;
+            }
+            dqo(_Ptr, _Val);
+            bolConstructed = true;
+        }
+        finally
+        {
+            if (!bolConstructed)
+            {
+                delete((void*)_Ptr, ptrMemory);
+            }
+        }
+    }
+
+    internal static unsafe void InsertRange(std.ay* i_ptrThis, std.ay.az _Where, std.ay.az _First, std.ay.az _Last)
+    {
+        std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
+        eek(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
+    }
+
+    /// <summary>
+    /// eva runs only when g_fudtFMProduct is at most 2 and the value at +388 of the version record
+    /// is not 5. The window at +56 is deleted and zeroed on every path, so a second call deletes
+    /// nothing.
+    /// </summary>
+    internal static unsafe void DemolishUserMenuForm(clsLADialog* i_ptrThis)
+    {
+        if (g_fudtFMProduct <= 2u)
+        {
+            if (g_ustrPluginVersionStr == null || *(int*)((byte*)g_ustrPluginVersionStr + 388) != 5)
+            {
+                // When +56 is zero, eeo runs first and the word is read again, so eva acts on what
+                // eeo left there.
+                if (*(int*)((byte*)i_ptrThis + 56) == 0)
+                {
+                    eeo(i_ptrThis);
+                }
+                uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 56));
+                if (dlgHandle != 0u)
+                {
+                    eva(dlgHandle);
+                }
+            }
+        }
+        uint ptrWindow = (uint)(*(int*)((byte*)i_ptrThis + 56));
+        if (ptrWindow != 0u)
+        {
+            clsDynamicWindow* ptrChild = (clsDynamicWindow*)ptrWindow;
+            eus(ptrChild);
+            delete((void*)ptrChild);
+        }
+        *(int*)((byte*)i_ptrThis + 56) = 0;
+    }
+
+    /// <summary>
+    /// Written as a negated less-than, so equal dates give true. GreaterThanOrEqual is built the
+    /// same way.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool LessThanOrEqual(clsDateTime* i_dtThisDate, clsDateTime* i_dtCompare)
+    {
+        return !(ebl(i_dtCompare) < ebl(i_dtThisDate));
+    }
+
+    internal static unsafe std.ay.ba* dVectAssignCopy(clsMultiVar* i_ptrThis, std.ay.ba* __that, std.ay.ba i_iterVar)
+    {
+        std.ay.az iterCopy = i_iterVar;
+        edw((std.ay*)i_ptrThis, __that, iterCopy);
+        return __that;
+    }
+
+    internal static unsafe clsFMPScriptItem* operator_Assign(clsFMPScriptItem* i_ptrThis, clsFMPScriptItem* i_udtCopy)
+    {
+        // Self-assignment returns without touching any field.
+        if (i_udtCopy != i_ptrThis)
+        {
+            *(int*)i_ptrThis = *(int*)i_udtCopy;
+            *(int*)((byte*)i_ptrThis + 4) = *(int*)((byte*)i_udtCopy + 4);
+            ezb((std.cj*)((byte*)i_ptrThis + 8), (std.cj*)((byte*)i_udtCopy + 8));
+            ezb((std.cj*)((byte*)i_ptrThis + 36), (std.cj*)((byte*)i_udtCopy + 36));
+            ezb((std.cj*)((byte*)i_ptrThis + 64), (std.cj*)((byte*)i_udtCopy + 64));
+            ezb((std.cj*)((byte*)i_ptrThis + 92), (std.cj*)((byte*)i_udtCopy + 92));
+            *(int*)((byte*)i_ptrThis + 124) = *(int*)((byte*)i_udtCopy + 124);
+            *((byte*)i_ptrThis + 128) = *((byte*)i_udtCopy + 128);
+            *((byte*)i_ptrThis + 129) = *((byte*)i_udtCopy + 129);
+            *(int*)((byte*)i_ptrThis + 132) = *(int*)((byte*)i_udtCopy + 132);
+            *((byte*)i_ptrThis + 136) = *((byte*)i_udtCopy + 136);
+            *((byte*)i_ptrThis + 137) = *((byte*)i_udtCopy + 137);
+            ebs((clsDateTime*)((byte*)i_ptrThis + 120), (clsDateTime*)((byte*)i_udtCopy + 120));
+        }
+        return i_ptrThis;
+    }
+
+    internal static unsafe void DestroyAt(std.jp* i_ptrThis)
+    {
+        delete((void*)(*(int*)i_ptrThis));
+    }
+
+    /// <summary>
+    /// Elements are 140 bytes apart, and each goes through efu before the block is freed. +12, +16
+    /// and +20 are zeroed whether or not a block was held, so a second call does nothing.
+    /// </summary>
+    internal static unsafe void DestroyScriptItems(std.jo* i_ptrThis)
+    {
+        uint ptrFirst = (uint)(*(int*)((byte*)i_ptrThis + 12));
+        if (ptrFirst != 0u)
+        {
+            clsFMPScriptItem* ptrLast = (clsFMPScriptItem*)(*(int*)((byte*)i_ptrThis + 16));
+            clsFMPScriptItem* ptrCurEl = (clsFMPScriptItem*)ptrFirst;
+            if (ptrCurEl != ptrLast)
+            {
+                do
+                {
+                    efu(ptrCurEl);
+                    ptrCurEl = (clsFMPScriptItem*)((byte*)ptrCurEl + 140);
+                } while (ptrCurEl != ptrLast);
+            }
+            delete((void*)(*(int*)((byte*)i_ptrThis + 12)));
+        }
+        *(int*)((byte*)i_ptrThis + 12) = 0;
+        *(int*)((byte*)i_ptrThis + 16) = 0;
+        *(int*)((byte*)i_ptrThis + 20) = 0;
+    }
+
+    internal static unsafe void InsertRange(std.ck* i_ptrThis, std.av _Where, std.cl _First, std.cl _Last)
+    {
+        std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
+        ege(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
+    }
+
+    internal static unsafe clsFMPScriptItem* CopyScriptItems(clsFMPScriptItem* _First, clsFMPScriptItem* _Last, clsFMPScriptItem* _Dest)
+    {
+        // The end pointer comes from the element count, so an empty range returns _Dest unchanged.
+        // For example, 3 items span 420 bytes and the result is _Dest + 420.
+        clsFMPScriptItem* ptrDestEnd = (clsFMPScriptItem*)(((byte*)_Last - (byte*)_First) / 140 * 140 + (byte*)_Dest);
+        clsFMPScriptItem* ptrCurEl = _First;
+        if (_First != _Last)
+        {
+            // Items are assigned front to back at a fixed offset, so _Dest must not start inside
+            // (_First, _Last). Otherwise sources are overwritten before they are read.
+            long lngOffset = (byte*)_Dest - (byte*)_First;
+            do
+            {
+                operator_Assign((clsFMPScriptItem*)((byte*)ptrCurEl + lngOffset), ptrCurEl);
+                ptrCurEl = (clsFMPScriptItem*)((byte*)ptrCurEl + 140);
+            } while (ptrCurEl != _Last);
+        }
+        return ptrDestEnd;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsWSpace([MarshalAs(UnmanagedType.U2)] char i_uchrTest)
+    {
+        // Only the characters tested here count: U+0009..U+000D, U+0020, U+0085, U+00A0, U+1680,
+        // U+180E, U+2000..U+200A, U+200C, U+2028, U+2029, U+202F, U+205F and U+3000.
+        if (i_uchrTest >= '\u0009' && i_uchrTest <= '\u000D')
+        {
+            return true;
+        }
+        switch (i_uchrTest)
+        {
+            case ' ':
+            case '\u0085':
+            case '\u00A0':
+            case '\u1680':
+            case '\u180E':
+                return true;
+        }
+        if (i_uchrTest >= '\u2000' && i_uchrTest <= '\u200A')
+        {
+            return true;
+        }
+        switch (i_uchrTest)
+        {
+            case '\u200C':
+            case '\u2028':
+            case '\u2029':
+            case '\u202F':
+            case '\u205F':
+            case '\u3000':
+                return true;
+        }
+        return false;
+    }
+
+    internal static unsafe void ReleaseRowVectAutoPtr(fmx.RowVectAutoPtr* i_ptrThis)
+    {
+        uint ptrRowVect = (uint)(*(int*)i_ptrThis);
+        if (ptrRowVect != 0u)
+        {
+            egk(ptrRowVect);
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool RunningUnderFM_11_0_Plus()
+    {
+        return g_fshtFMAPIVersion >= 52;
+    }
+
+    internal static unsafe void ReleaseRowVect(std.cx* i_ptrThis)
+    {
+        uint ptrRowVect = (uint)(*(int*)i_ptrThis);
+        if (ptrRowVect != 0u)
+        {
+            egk(ptrRowVect);
+        }
+    }
+
+    internal static unsafe fmx.RowVect* GetRowVect(std.cx* i_ptrThis)
+    {
+        return (fmx.RowVect*)(*(int*)i_ptrThis);
+    }
+
+    internal static unsafe fmx.RowVect* GetConstRowVect(std.cx* i_ptrThis)
+    {
+        return (fmx.RowVect*)(*(int*)i_ptrThis);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GreaterThanOrEqual(clsDateTime* i_dtThisDate, clsDateTime* i_dtCompare)
+    {
+        return !(ebl(i_dtThisDate) < ebl(i_dtCompare));
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetLayoutObjectState(clsDWLayoutObject* i_ptrThis)
+    {
+        return *((byte*)i_ptrThis + 244) != 0;
+    }
+
+    internal static unsafe void AddLayoutObjectFlags(clsDWLayoutObject* i_ptrThis, int i_intNew)
+    {
+        *(int*)((byte*)i_ptrThis + 104) = *(int*)((byte*)i_ptrThis + 104) | i_intNew;
+    }
+
+    internal static unsafe void SetDynamicWindowFlag(clsDynamicWindow* i_ptrThis, [MarshalAs(UnmanagedType.U1)] bool i_bolNew)
+    {
+        *(bool*)((byte*)i_ptrThis + 34) = i_bolNew;
+    }
+
+    internal static unsafe void SetUTF8Text(clsUnicodeStr_UTF8* i_ptrThis, std.cj* i_ustrNew)
+    {
+        ezb((std.cj*)((byte*)i_ptrThis + 468), i_ustrNew);
+    }
+
+    internal static unsafe void clsUnicodeStr_UCS2_OnUCS2Update(XTimer* i_udtTimer)
+    {
+        if (i_udtTimer != null)
+        {
+            clsUnicodeStr_UCS2* ptrOwner = (clsUnicodeStr_UCS2*)(*(int*)((byte*)i_udtTimer + 8));
+            if (ptrOwner != null)
+            {
+                ehs(ptrOwner);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Nothing is copied when the global record is null or is this object. The value at +388 is the
+    /// one DemolishUserMenuForm compares with 5.
+    /// </summary>
+    internal static unsafe void CopyPluginVersionInfo(clsUnicodeStr_Base* i_ptrThis)
+    {
+        if ((void*)g_ustrPluginVersionStr != (void*)i_ptrThis && g_ustrPluginVersionStr != null)
+        {
+            ezb((std.cj*)((byte*)i_ptrThis + 304), (std.cj*)((byte*)g_ustrPluginVersionStr + 304));
+            ezb((std.cj*)((byte*)i_ptrThis + 332), (std.cj*)((byte*)g_ustrPluginVersionStr + 332));
+            ezb((std.cj*)((byte*)i_ptrThis + 360), (std.cj*)((byte*)g_ustrPluginVersionStr + 360));
+            *(int*)((byte*)i_ptrThis + 388) = *(int*)((byte*)g_ustrPluginVersionStr + 388);
+            *(int*)((byte*)i_ptrThis + 392) = *(int*)((byte*)g_ustrPluginVersionStr + 392);
+            ebs((clsDateTime*)((byte*)i_ptrThis + 396), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 396));
+            ebs((clsDateTime*)((byte*)i_ptrThis + 400), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 400));
+            *((byte*)i_ptrThis + 404) = *((byte*)g_ustrPluginVersionStr + 404);
+        }
+    }
+
+    internal static unsafe void NotifyUCS2Window(clsUnicodeStr_UCS2* i_ptrThis)
+    {
+        uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 64));
+        if (dlgHandle != 0u)
+        {
+            evg(dlgHandle, 107);
+        }
+    }
+
+    /// <summary>
+    /// Bit 0 of the flag decides whether the memory itself is freed. Otherwise the object is only
+    /// torn down and the same pointer is returned.
+    /// </summary>
+    internal static unsafe void* DemolishXTimer(XTimer* i_ptrThis, uint i_dblDeleteFlag)
+    {
+        *((sbyte*)i_ptrThis + 12) = 0;
+        ewt(i_ptrThis);
+        ewt(i_ptrThis);
+        int hTimer = *(int*)i_ptrThis;
+        if (hTimer != 0)
+        {
+            // With a completion event of 0, DeleteTimerQueueTimer returns without waiting, so a
+            // callback already running may finish after this call.
+            DeleteTimerQueueTimer(g_timerQueue, hTimer, 0);
+        }
+        if ((i_dblDeleteFlag & 1u) != 0u)
+        {
+            delete((void*)i_ptrThis);
+        }
+        return (void*)i_ptrThis;
+    }
+
+    /// <summary>
+    /// Items 113 and 112 go to evd both first and last, and 100 and 101 are skipped when byte +882
+    /// is nonzero. RefreshMacRomanDialogItems runs the same sequence through eve.
+    /// </summary>
+    internal static unsafe void UpdateMacRomanDialogItems(clsUnicodeStr_MacRoman* i_ptrThis)
+    {
+        uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 848));
+        if (dlgHandle != 0u)
+        {
+            evd(dlgHandle, 113);
+            evd(*(int*)((byte*)i_ptrThis + 848), 112);
+            if (*((byte*)i_ptrThis + 882) == 0)
+            {
+                evd(*(int*)((byte*)i_ptrThis + 848), 100);
+                evd(*(int*)((byte*)i_ptrThis + 848), 101);
+            }
+            evd(*(int*)((byte*)i_ptrThis + 848), 103);
+            evd(*(int*)((byte*)i_ptrThis + 848), 104);
+            evd(*(int*)((byte*)i_ptrThis + 848), 105);
+            evd(*(int*)((byte*)i_ptrThis + 848), 106);
+            evd(*(int*)((byte*)i_ptrThis + 848), 113);
+            evd(*(int*)((byte*)i_ptrThis + 848), 112);
+        }
+    }
+
+    internal static unsafe void RefreshMacRomanDialogItems(clsUnicodeStr_MacRoman* i_ptrThis)
+    {
+        uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 848));
+        if (dlgHandle != 0u)
+        {
+            eve(dlgHandle, 113);
+            eve(*(int*)((byte*)i_ptrThis + 848), 112);
+            if (*((byte*)i_ptrThis + 882) == 0)
+            {
+                eve(*(int*)((byte*)i_ptrThis + 848), 100);
+                eve(*(int*)((byte*)i_ptrThis + 848), 101);
+            }
+            eve(*(int*)((byte*)i_ptrThis + 848), 103);
+            eve(*(int*)((byte*)i_ptrThis + 848), 104);
+            eve(*(int*)((byte*)i_ptrThis + 848), 105);
+            eve(*(int*)((byte*)i_ptrThis + 848), 106);
+            eve(*(int*)((byte*)i_ptrThis + 848), 113);
+            eve(*(int*)((byte*)i_ptrThis + 848), 112);
+        }
+    }
+
+    /// <summary>
+    /// Byte +881 is cleared on every call, but the window at +848 is handled only when
+    /// g_fudtFMProduct is at most 2. Otherwise +848 keeps its value.
+    /// </summary>
+    internal static unsafe void CloseMacRomanDialog(clsUnicodeStr_MacRoman* i_ptrThis)
+    {
+        *((sbyte*)i_ptrThis + 881) = 0;
+        if (g_fudtFMProduct <= 2u)
+        {
+            // As in DemolishUserMenuForm, eii runs first when +848 is zero, and the word is read
+            // again afterwards.
+            if (*(int*)((byte*)i_ptrThis + 848) == 0)
+            {
+                eii(i_ptrThis);
+            }
+            uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 848));
+            if (dlgHandle != 0u)
+            {
+                eva(dlgHandle);
+                clsDynamicWindow* ptrWindow = (clsDynamicWindow*)(*(int*)((byte*)i_ptrThis + 848));
+                if (ptrWindow != null)
+                {
+                    eus(ptrWindow);
+                    delete((void*)ptrWindow);
+                }
+                *(int*)((byte*)i_ptrThis + 848) = 0;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Once byte +468 is set, later data is added to +440, kept in the transcript and followed by
+    /// enx. Before that, data for which fac returns true only sets the byte and stays out of the
+    /// transcript. Other data leaves the transcript flag as the caller set it.
+    /// </summary>
+    internal static unsafe void OnMacRomanDataReceived(clsUnicodeStr_MacRoman* i_ptrThis, std.z* i_strRemoteAddress, std.z* i_strNewData, bool* io_bolIncludeInTranscript)
+    {
+        if (*((byte*)i_ptrThis + 468) != 0)
+        {
+            ezy((std.z*)((byte*)i_ptrThis + 440), i_strNewData);
+            *io_bolIncludeInTranscript = true;
+            enx((clsGenericProtocol*)i_ptrThis);
+        }
+        else if (fac(i_strNewData))
+        {
+            *((byte*)i_ptrThis + 468) = 1;
+            *io_bolIncludeInTranscript = false;
+        }
+    }
+
+    internal static unsafe void ReleaseParameterExtractor(clsParameterExtractor* i_ptrThis)
+    {
+        uint ptrBuffer = (uint)(*(int*)i_ptrThis);
+        if (ptrBuffer != 0u)
+        {
+            eyt(ptrBuffer);
+        }
+    }
+
+    internal static unsafe void InitializeXFileSpecPaths(XFileSpec* i_ptrThis)
+    {
+        ezr((std.cj*)((byte*)i_ptrThis + 80));
+        ezr((std.cj*)((byte*)i_ptrThis + 108));
+        ezr((std.cj*)((byte*)i_ptrThis + 136));
+        ezr((std.cj*)((byte*)i_ptrThis + 164));
+    }
+
+    internal static unsafe void InitializeXFileSpec(XFileSpec* i_ptrThis)
+    {
+        dxv((std.ck*)i_ptrThis);
+        ezr((std.cj*)((byte*)i_ptrThis + 24));
+        ezr((std.cj*)((byte*)i_ptrThis + 52));
+        ezr((std.cj*)((byte*)i_ptrThis + 80));
+        ezr((std.cj*)((byte*)i_ptrThis + 108));
+        ezr((std.cj*)((byte*)i_ptrThis + 136));
+        ezr((std.cj*)((byte*)i_ptrThis + 164));
+    }
+
+    /// <summary>
+    /// FileMaker, Posix and URL styles add '/', Windows adds '\\', and any other style leaves the
+    /// path unchanged. An empty path gets the separator, "C:\data" becomes "C:\data\", and
+    /// "C:\data\" stays as it is.
+    /// </summary>
+    internal static unsafe void AppendPathSeparator(std.cj* io_ustrPath, enumPathStyle i_intPathStyle)
+    {
+        if (io_ustrPath == null)
+        {
+            return;
+        }
+        switch (i_intPathStyle)
+        {
+            case enumPathStyle.PathStyle_FileMaker:
+            case enumPathStyle.PathStyle_Posix:
+            case enumPathStyle.PathStyle_URL:
+                // ezc is tested first, so the last character is read only when ezc returns false.
+                if (ezc(io_ustrPath) || *(ushort*)ezi(io_ustrPath, ezj(io_ustrPath) - 1u) != '/')
+                {
+                    ezq(io_ustrPath, '/');
+                }
+                break;
+            case enumPathStyle.PathStyle_Windows:
+                if (ezc(io_ustrPath) || *(ushort*)ezi(io_ustrPath, ezj(io_ustrPath) - 1u) != '\\')
+                {
+                    ezq(io_ustrPath, '\\');
+                }
+                break;
+        }
+    }
+
+    internal static unsafe std.cj* ElementAt(std.ck* i_ptrThis, uint _Pos)
+    {
+        // _Pos is unsigned, so only the upper bound is checked. With 56 bytes between +12 and +16
+        // there are 2 elements, valid positions are 0 and 1, and position 1 addresses first + 28.
+        if (_Pos >= (uint)((*(int*)((byte*)i_ptrThis + 16) - *(int*)((byte*)i_ptrThis + 12)) / 28))
+        {
+            _invalid_parameter_noinfo();
+        }
+        return (std.cj*)((int)(_Pos * 28u) + *(int*)((byte*)i_ptrThis + 12));
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe jw* AssignHandleTarget(jw* i_ptrThis, FileSystemInfo[] i_arrTarget)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Target = i_arrTarget;
+        return i_ptrThis;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsAtEndOfStream(XStream* i_ptrThis)
+    {
+        // Position at +16 against length at +8. SeekStream never sets the position past the
+        // length.
+        return *(long*)((byte*)i_ptrThis + 16) >= *(long*)((byte*)i_ptrThis + 8);
+    }
+
+    /// <summary>
+    /// Nothing happens unless byte +328 is set, +336 is nonzero and the handle at +332 is nonzero.
+    /// Mode 1 passes the count at +340 and then zeroes it. Mode 2 passes +344 and clears byte +329.
+    /// After that, a repeated call passes nothing until these are set again.
+    /// </summary>
+    internal static unsafe void FlushFileStream(XFileStream* i_ptrThis)
+    {
+        if (*((byte*)i_ptrThis + 328) != 0 && *(int*)((byte*)i_ptrThis + 336) != 0)
+        {
+            uint hFile = (uint)(*(int*)((byte*)i_ptrThis + 332));
+            if (hFile != 0u)
+            {
+                int intMode = *(int*)((byte*)i_ptrThis + 324);
+                if (intMode == 1)
+                {
+                    int lngPending = *(int*)((byte*)i_ptrThis + 340);
+                    if (lngPending != 0)
+                    {
+                        emd(i_ptrThis, hFile, lngPending);
+                        *(int*)((byte*)i_ptrThis + 340) = 0;
+                    }
+                }
+                else if (intMode == 2 && *((byte*)i_ptrThis + 329) != 0)
+                {
+                    emd(i_ptrThis, hFile, *(int*)((byte*)i_ptrThis + 344));
+                    *((sbyte*)i_ptrThis + 329) = 0;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// After Free the slot is zeroed. Converting a zero IntPtr to GCHandle throws
+    /// InvalidOperationException, so later use of the slot fails instead of reaching the released
+    /// handle.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe void FreeHandle(jx* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)i_ptrThis = 0;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe jx* AssignHandleTarget(jx* i_ptrThis, FileStream i_objTarget)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Target = i_objTarget;
+        return i_ptrThis;
+    }
+
+    /// <summary>
+    /// The cast throws InvalidCastException if the handle holds another type, and a null target
+    /// returns null.
+    /// </summary>
+    internal static unsafe FileStream GetFileStream(jx* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (FileStream)handle.Target;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool SeekStream(XStream* i_ptrThis, long i_intPos, int i_intDir)
+    {
+        // The fields at +24 and +52 go through ezr on every call, whatever the direction.
+        ezr((std.cj*)((byte*)i_ptrThis + 24));
+        ezr((std.cj*)((byte*)i_ptrThis + 52));
+        long lngLength;
+        long lngNewPos;
+        // Direction 0 counts from the start, 1 from the end and 2 from the current position, and
+        // any other value leaves the position as it was. The result stays within 0..length, and
+        // the method always returns true.
+        switch (i_intDir)
+        {
+            case 0:
+                lngLength = *(long*)((byte*)i_ptrThis + 8);
+                if (i_intPos < lngLength)
+                {
+                    *(long*)((byte*)i_ptrThis + 16) = i_intPos;
+                }
+                else
+                {
+                    *(long*)((byte*)i_ptrThis + 16) = lngLength;
+                }
+                break;
+            case 1:
+                // The sign of the offset is ignored here: 30 and -30 both give length - 30, e.g.
+                // 70 for length 100. An offset at or beyond the length gives 0, and Math.Abs
+                // throws OverflowException for long.MinValue.
+                if (i_intPos > 0L)
+                {
+                    i_intPos = -i_intPos;
+                }
+                lngLength = *(long*)((byte*)i_ptrThis + 8);
+                if (Math.Abs(i_intPos) < lngLength)
+                {
+                    *(long*)((byte*)i_ptrThis + 16) = lngLength + i_intPos;
+                }
+                else
+                {
+                    *(long*)((byte*)i_ptrThis + 16) = 0L;
+                }
+                break;
+            case 2:
+                lngNewPos = *(long*)((byte*)i_ptrThis + 16) + i_intPos;
+                // Forward moves stop at the length and backward moves stop at 0. Position 90 of
+                // 100 plus 20 gives 100, and position 10 minus 20 gives 0.
+                if (i_intPos >= 0L)
+                {
+                    lngLength = *(long*)((byte*)i_ptrThis + 8);
+                    if (lngNewPos < lngLength)
+                    {
+                        *(long*)((byte*)i_ptrThis + 16) = lngNewPos;
+                    }
+                    else
+                    {
+                        *(long*)((byte*)i_ptrThis + 16) = lngLength;
+                    }
+                }
+                else if (lngNewPos > 0L)
+                {
+                    *(long*)((byte*)i_ptrThis + 16) = lngNewPos;
+                }
+                else
+                {
+                    *(long*)((byte*)i_ptrThis + 16) = 0L;
+                }
+                break;
+        }
+        return true;
+    }
+
+    internal static unsafe void OnGenericDataReceived(clsGenericProtocol* i_ptrThis, std.z* i_strRemoteAddress, std.z* i_strNewData, bool* io_bolIncludeInTranscript)
+    {
+    }
+
+    /// <summary>
+    /// The words at +336, +340 and +344 hold the handles for the TCP client, UDP client and SSL
+    /// stream. A mismatched target throws InvalidCastException, and a zero word throws
+    /// InvalidOperationException.
+    /// </summary>
+    internal static unsafe TcpClient GetProtocolTcpClient(clsGenericProtocol* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)((byte*)i_ptrThis + 336));
+        GCHandle handle = (GCHandle)handlePtr;
+        return (TcpClient)handle.Target;
+    }
+
+    internal static unsafe UdpClient GetProtocolUdpClient(clsGenericProtocol* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)((byte*)i_ptrThis + 340));
+        GCHandle handle = (GCHandle)handlePtr;
+        return (UdpClient)handle.Target;
+    }
+
+    internal static unsafe SslStream GetProtocolSslStream(clsGenericProtocol* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)((byte*)i_ptrThis + 344));
+        GCHandle handle = (GCHandle)handlePtr;
+        return (SslStream)handle.Target;
+    }
+
+    /// <summary>
+    /// The text at +88 reaches ens only when byte +304 is set and fac returns false. Byte +312 is 1
+    /// only while ens runs.
+    /// </summary>
+    internal static unsafe void FlushPendingData(clsGenericProtocol* i_ptrThis)
+    {
+        if (*((byte*)i_ptrThis + 304) != 0)
+        {
+            std.z* ptrPending = (std.z*)((byte*)i_ptrThis + 88);
+            if (!fac(ptrPending))
+            {
+                *((sbyte*)i_ptrThis + 312) = 1;
+                ens(i_ptrThis, ptrPending, false, true, false);
+                *((sbyte*)i_ptrThis + 312) = 0;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Assigns _Right to this vector of 28-byte elements (first at +12, last at +16, end of storage
+    /// at +20) by one of three paths: reuse existing elements, grow within capacity, or release and
+    /// reallocate. Self-assignment returns the vector unchanged.
+    /// </summary>
+    internal static unsafe std.gt* AssignStringVector(std.gt* i_ptrThis, std.gt* _Right)
+    {
+        if (i_ptrThis != _Right)
+        {
+            int ptrRightLast = *(int*)((byte*)_Right + 16);
+            int ptrRightFirst = *(int*)((byte*)_Right + 12);
+            int lngNewSize = (ptrRightLast - ptrRightFirst) / 28;
+            // An empty source goes to dxs instead of to any copy path.
+            if (lngNewSize == 0)
+            {
+                dxs(i_ptrThis);
+            }
+            else
+            {
+                int ptrMyLast = *(int*)((byte*)i_ptrThis + 16);
+                int ptrMyFirst = *(int*)((byte*)i_ptrThis + 12);
+                int lngOldSize = (ptrMyLast - ptrMyFirst) / 28;
+                // Same or smaller size: dzp overwrites the first lngNewSize elements, eyr runs on
+                // each surplus element, and last moves to first + lngNewSize * 28.
+                if ((uint)lngNewSize <= (uint)lngOldSize)
+                {
+                    std.z* ptrNewLast = (std.z*)dzp(ptrRightFirst, ptrRightLast, ptrMyFirst);
+                    std.z* ptrOldLast = (std.z*)(*(int*)((byte*)i_ptrThis + 16));
+                    for (std.z* ptrItem = ptrNewLast; ptrItem != ptrOldLast; ptrItem = (std.z*)((byte*)ptrItem + 28))
+                    {
+                        eyr(ptrItem);
+                    }
+                    *(int*)((byte*)i_ptrThis + 16) = (*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28 * 28 + *(int*)((byte*)i_ptrThis + 12);
+                }
+                else
+                {
+                    int lngCapacity;
+                    if (ptrMyFirst == 0)
+                    {
+                        lngCapacity = 0;
+                    }
+                    else
+                    {
+                        lngCapacity = (*(int*)((byte*)i_ptrThis + 20) - ptrMyFirst) / 28;
+                    }
+                    // Example: 2 elements held, room for 4, source holds 3. The first 2 are
+                    // overwritten in place and eox adds the third after them, with no new block.
+                    if ((uint)lngNewSize <= (uint)lngCapacity)
+                    {
+                        int ptrSourceFirst = *(int*)((byte*)_Right + 12);
+                        std.z* ptrSourceMid = (std.z*)(lngOldSize * 28 + ptrSourceFirst);
+                        dzp(ptrSourceFirst, ptrSourceMid, ptrMyFirst);
+                        *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
+                    }
+                    else
+                    {
+                        // Too little capacity: every held element goes through eyr and the block
+                        // is freed before dyn is asked for lngCount elements. The copy happens
+                        // only if dyn returns true.
+                        if (ptrMyFirst != 0)
+                        {
+                            std.z* ptrEnd = (std.z*)ptrMyLast;
+                            for (std.z* ptrItem = (std.z*)ptrMyFirst; ptrItem != ptrEnd; ptrItem = (std.z*)((byte*)ptrItem + 28))
+                            {
+                                eyr(ptrItem);
+                            }
+                            delete((void*)(*(int*)((byte*)i_ptrThis + 12)));
+                        }
+                        uint lngCount = (uint)((*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28);
+                        if (dyn(i_ptrThis, lngCount))
+                        {
+                            *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, *(int*)((byte*)_Right + 12), *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 12));
+                        }
+                    }
+                }
+            }
+        }
+        return i_ptrThis;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void FreeHandle(de* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)i_ptrThis = 0;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe de* AssignHandleTarget(de* i_ptrThis, TcpClient i_objTarget)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Target = i_objTarget;
+        return i_ptrThis;
+    }
+
+    internal static unsafe TcpClient GetTcpClient(de* i_ptrThis)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (TcpClient)handle.Target;
+    }
+}
