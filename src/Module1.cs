@@ -42,12 +42,12 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// drd runs whatever the flag holds. Bit 0 decides whether the memory is also freed, and the
+    /// InitializeXFileSpec runs whatever the flag holds. Bit 0 decides whether the memory is also freed, and the
     /// same pointer is returned either way.
     /// </summary>
     internal static unsafe void* DemolishXFileSpec(XFileSpec* i_ptrThis, UInt32 i_dblDeleteFlag)
     {
-        drd(i_ptrThis);
+        InitializeXFileSpec(i_ptrThis);
         if ((i_dblDeleteFlag & 0x1) != 0u)
         {
             delete((void*)i_ptrThis);
@@ -562,7 +562,7 @@ internal partial class Module1
             clsUnicodeStr_UCS2* ptrOwner = (clsUnicodeStr_UCS2*)(*(int*)((byte*)i_udtTimer + 8));
             if (ptrOwner != null)
             {
-                ehs(ptrOwner);
+                NotifyUCS2Window(ptrOwner);
             }
         }
     }
@@ -696,8 +696,8 @@ internal partial class Module1
 
     /// <summary>
     /// Once byte +468 is set, later data is added to +440, kept in the transcript and followed by
-    /// enx. Before that, data for which fac returns true only sets the byte and stays out of the
-    /// transcript. Other data leaves the transcript flag as the caller set it.
+    /// FlushPendingData. Before that, data for which fac returns true only sets the byte and stays
+    /// out of the transcript. Other data leaves the transcript flag as the caller set it.
     /// </summary>
     internal static unsafe void OnMacRomanDataReceived(clsUnicodeStr_MacRoman* i_ptrThis, std.z* i_strRemoteAddress, std.z* i_strNewData, bool* io_bolIncludeInTranscript)
     {
@@ -705,7 +705,7 @@ internal partial class Module1
         {
             ezy((std.z*)((byte*)i_ptrThis + 440), i_strNewData);
             *io_bolIncludeInTranscript = true;
-            enx((clsGenericProtocol*)i_ptrThis);
+            FlushPendingData((clsGenericProtocol*)i_ptrThis);
         }
         else if (fac(i_strNewData))
         {
@@ -1036,8 +1036,8 @@ internal partial class Module1
                     {
                         int ptrSourceFirst = *(int*)((byte*)_Right + 12);
                         std.z* ptrSourceMid = (std.z*)(lngOldSize * 28 + ptrSourceFirst);
-                        dzp(ptrSourceFirst, ptrSourceMid, ptrMyFirst);
-                        *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
+                        dzp(ptrSourceFirst, (int)ptrSourceMid, ptrMyFirst);
+                        *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, (int)ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
                     }
                     else
                     {

@@ -1,0 +1,346 @@
+// Stand-in for the C++ standard library that the plug-in was built with: narrow and wide strings,
+// and vectors of strings and of variables, in their native layouts. Strings: +4 inline text or
+// the address of a heap block, +20 length, +24 capacity. Vectors: +12 first, +16 last, +20 end of
+// storage; a vector of variables keeps its count at +24.
+using System;
+using System.Runtime.InteropServices;
+using Boomer;
+
+namespace std
+{
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct z { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct cj { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ck { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct gt { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct jo { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct av { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct cl { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jp { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cx { }
+    internal struct dq { }
+    internal struct forward_iterator_tag { }
+
+    [StructLayout(LayoutKind.Sequential, Size = 28)]
+    internal struct ay
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct az { }
+
+        [StructLayout(LayoutKind.Sequential, Size = 8)]
+        internal struct ba
+        {
+            public static unsafe implicit operator az(ba i_iterThat)
+            {
+                return *(az*)&i_iterThat;
+            }
+        }
+    }
+}
+
+internal partial class Module1
+{
+    private unsafe delegate void ElementCopier(byte* i_ptrDest, byte* i_ptrSource);
+
+    private const uint STRING_SIZE = 28;
+    private const uint VARIABLE_SIZE = 160;
+
+    private static unsafe void ZeroBytes(byte* i_ptrStart, uint i_lngCount)
+    {
+        for (uint i = 0; i < i_lngCount; i++)
+        {
+            i_ptrStart[i] = 0;
+        }
+    }
+
+    private static unsafe void MoveBytes(byte* i_ptrSource, byte* i_ptrDest, uint i_lngCount)
+    {
+        byte[] arrBytes = new byte[i_lngCount];
+        Marshal.Copy((IntPtr)i_ptrSource, arrBytes, 0, (int)i_lngCount);
+        Marshal.Copy(arrBytes, 0, (IntPtr)i_ptrDest, (int)i_lngCount);
+    }
+
+    // Strings of i_intWidth-byte chars: 16 inline bytes hold 16 / i_intWidth - 1 chars and a NUL.
+    private static unsafe byte* StrText(byte* i_ptrStr, int i_intWidth)
+    {
+        return *(uint*)(i_ptrStr + 24) > 16 / i_intWidth - 1 ? (byte*)*(int*)(i_ptrStr + 4) : i_ptrStr + 4;
+    }
+
+    /// <summary>
+    /// The text becomes its first i_lngAt chars followed by i_lngCount chars from i_ptrSource.
+    /// </summary>
+    private static unsafe void StrPut(byte* i_ptrStr, int i_intWidth, uint i_lngAt, byte* i_ptrSource, uint i_lngCount)
+    {
+        uint lngLength = i_lngAt + i_lngCount;
+        uint lngCapacity = *(uint*)(i_ptrStr + 24);
+        uint lngWidth = (uint)i_intWidth;
+        byte* ptrText = StrText(i_ptrStr, i_intWidth);
+        if (lngLength > Math.Max(lngCapacity, 16 / lngWidth - 1))
+        {
+            uint lngNewCapacity = Math.Max(lngLength, lngCapacity * 2);
+            byte* ptrBlock = (byte*)@new((lngNewCapacity + 1) * lngWidth);
+            Buffer.MemoryCopy(ptrText, ptrBlock, i_lngAt * lngWidth, i_lngAt * lngWidth);
+            Buffer.MemoryCopy(i_ptrSource, ptrBlock + i_lngAt * lngWidth, i_lngCount * lngWidth, i_lngCount * lngWidth);
+            if (ptrText != i_ptrStr + 4)
+            {
+                delete(ptrText);
+            }
+            *(int*)(i_ptrStr + 4) = (int)ptrBlock;
+            *(uint*)(i_ptrStr + 24) = lngNewCapacity;
+            ptrText = ptrBlock;
+        }
+        else
+        {
+            MoveBytes(i_ptrSource, ptrText + i_lngAt * lngWidth, i_lngCount * lngWidth);
+        }
+        *(uint*)(i_ptrStr + 20) = lngLength;
+        ZeroBytes(ptrText + lngLength * lngWidth, lngWidth);
+    }
+
+    private static unsafe void StrFree(byte* i_ptrStr, int i_intWidth)
+    {
+        byte* ptrText = StrText(i_ptrStr, i_intWidth);
+        if (ptrText != i_ptrStr + 4)
+        {
+            delete(ptrText);
+        }
+        ZeroBytes(i_ptrStr, STRING_SIZE);
+    }
+
+    private static unsafe void StrConstruct(byte* i_ptrDest, byte* i_ptrSource, int i_intWidth)
+    {
+        ZeroBytes(i_ptrDest, STRING_SIZE);
+        StrPut(i_ptrDest, i_intWidth, 0, StrText(i_ptrSource, i_intWidth), *(uint*)(i_ptrSource + 20));
+    }
+
+    internal static unsafe void ezr(std.cj* i_ptrThis)
+    {
+        StrFree((byte*)i_ptrThis, 2);
+    }
+
+    internal static unsafe void ezb(std.cj* i_ptrThis, std.cj* i_ustrRight)
+    {
+        if (i_ptrThis != i_ustrRight)
+        {
+            StrPut((byte*)i_ptrThis, 2, 0, StrText((byte*)i_ustrRight, 2), ezj(i_ustrRight));
+        }
+    }
+
+    internal static unsafe char* ezs(std.cj* i_ptrThis)
+    {
+        return (char*)StrText((byte*)i_ptrThis, 2);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ezc(std.cj* i_ptrThis)
+    {
+        return ezj(i_ptrThis) == 0u;
+    }
+
+    internal static unsafe uint ezj(std.cj* i_ptrThis)
+    {
+        return *(uint*)((byte*)i_ptrThis + 20);
+    }
+
+    internal static unsafe char* ezi(std.cj* i_ptrThis, uint _Off)
+    {
+        return ezs(i_ptrThis) + _Off;
+    }
+
+    internal static unsafe void ezq(std.cj* i_ptrThis, char _Ch)
+    {
+        StrPut((byte*)i_ptrThis, 2, ezj(i_ptrThis), (byte*)&_Ch, 1);
+    }
+
+    internal static unsafe uint fab(std.z* i_ptrThis)
+    {
+        return *(uint*)((byte*)i_ptrThis + 20);
+    }
+
+    internal static unsafe sbyte* faa(std.z* i_ptrThis)
+    {
+        return (sbyte*)StrText((byte*)i_ptrThis, 1);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fac(std.z* i_ptrThis)
+    {
+        return fab(i_ptrThis) == 0u;
+    }
+
+    internal static unsafe void ezy(std.z* i_ptrThis, std.z* i_strRight)
+    {
+        StrPut((byte*)i_ptrThis, 1, fab(i_ptrThis), (byte*)faa(i_strRight), fab(i_strRight));
+    }
+
+    internal static unsafe void eyr(std.z* i_ptrThis)
+    {
+        StrFree((byte*)i_ptrThis, 1);
+    }
+
+    internal static unsafe uint ezv(sbyte* i_cptrText)
+    {
+        uint lngLength = 0;
+        while (i_cptrText[lngLength] != 0)
+        {
+            lngLength++;
+        }
+        return lngLength;
+    }
+
+    /// <summary>
+    /// Inserts copies of [i_ptrFirst, i_ptrLast) before i_ptrWhere and returns how many. The copies
+    /// are made before the vector moves, so the source may lie in the same vector.
+    /// </summary>
+    private static unsafe uint VecInsert(byte* i_ptrVect, int i_ptrWhere, int i_ptrFirst, int i_ptrLast, uint i_lngElemSize, ElementCopier i_fnCopy)
+    {
+        uint lngCount = (uint)(i_ptrLast - i_ptrFirst) / i_lngElemSize;
+        if (lngCount == 0)
+        {
+            return 0;
+        }
+        uint lngBytes = lngCount * i_lngElemSize;
+        byte* ptrCopies = (byte*)@new(lngBytes);
+        for (uint i = 0; i < lngBytes; i += i_lngElemSize)
+        {
+            i_fnCopy(ptrCopies + i, (byte*)i_ptrFirst + i);
+        }
+        byte* ptrFirst = (byte*)*(int*)(i_ptrVect + 12);
+        byte* ptrLast = (byte*)*(int*)(i_ptrVect + 16);
+        byte* ptrEnd = (byte*)*(int*)(i_ptrVect + 20);
+        uint lngBefore = ptrFirst == null ? 0 : (uint)((byte*)i_ptrWhere - ptrFirst);
+        uint lngAfter = (uint)(ptrLast - ptrFirst) - lngBefore;
+        if ((uint)(ptrEnd - ptrLast) < lngBytes)
+        {
+            uint lngCapacity = Math.Max((uint)(ptrLast - ptrFirst) + lngBytes, (uint)(ptrEnd - ptrFirst) * 2);
+            byte* ptrBlock = (byte*)@new(lngCapacity);
+            if (ptrFirst != null)
+            {
+                MoveBytes(ptrFirst, ptrBlock, lngBefore);
+                MoveBytes(ptrFirst + lngBefore, ptrBlock + lngBefore + lngBytes, lngAfter);
+                delete(ptrFirst);
+            }
+            ptrFirst = ptrBlock;
+            *(int*)(i_ptrVect + 12) = (int)ptrBlock;
+            *(int*)(i_ptrVect + 20) = (int)(ptrBlock + lngCapacity);
+        }
+        else
+        {
+            MoveBytes(ptrFirst + lngBefore, ptrFirst + lngBefore + lngBytes, lngAfter);
+        }
+        MoveBytes(ptrCopies, ptrFirst + lngBefore, lngBytes);
+        delete(ptrCopies);
+        *(int*)(i_ptrVect + 16) = (int)(ptrFirst + lngBefore + lngBytes + lngAfter);
+        return lngCount;
+    }
+
+    private static unsafe void CopyWideString(byte* i_ptrDest, byte* i_ptrSource)
+    {
+        StrConstruct(i_ptrDest, i_ptrSource, 2);
+    }
+
+    private static unsafe void CopyVariable(byte* i_ptrDest, byte* i_ptrSource)
+    {
+        dqo((clsSingleVar*)i_ptrDest, (clsSingleVar*)i_ptrSource);
+    }
+
+    private static unsafe int IteratorElement(void* i_ptrIter)
+    {
+        return *(int*)((byte*)i_ptrIter + 4);
+    }
+
+    internal static unsafe void dxv(std.ck* i_ptrThis)
+    {
+        byte* ptrVect = (byte*)i_ptrThis;
+        for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)STRING_SIZE)
+        {
+            ezr((std.cj*)ptrItem);
+        }
+        delete((void*)*(int*)(ptrVect + 12));
+        ZeroBytes(ptrVect + 12, 12);
+    }
+
+    internal static unsafe void exr(std.ck* i_ptrThis, std.cj* _Val)
+    {
+        VecInsert((byte*)i_ptrThis, *(int*)((byte*)i_ptrThis + 16), (int)_Val, (int)_Val + (int)STRING_SIZE, STRING_SIZE, CopyWideString);
+    }
+
+    internal static unsafe void ege(std.ck* i_ptrThis, std.av _Where, std.cl _First, std.cl _Last, std.forward_iterator_tag _Tag)
+    {
+        VecInsert((byte*)i_ptrThis, IteratorElement(&_Where), IteratorElement(&_First), IteratorElement(&_Last), STRING_SIZE, CopyWideString);
+    }
+
+    internal static unsafe void dxs(std.gt* i_ptrThis)
+    {
+        byte* ptrVect = (byte*)i_ptrThis;
+        for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)STRING_SIZE)
+        {
+            eyr((std.z*)ptrItem);
+        }
+        *(int*)(ptrVect + 16) = *(int*)(ptrVect + 12);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dyn(std.gt* i_ptrThis, uint _Count)
+    {
+        if (_Count == 0u)
+        {
+            return false;
+        }
+        int ptrBlock = (int)@new(_Count * STRING_SIZE);
+        *(int*)((byte*)i_ptrThis + 12) = ptrBlock;
+        *(int*)((byte*)i_ptrThis + 16) = ptrBlock;
+        *(int*)((byte*)i_ptrThis + 20) = ptrBlock + (int)(_Count * STRING_SIZE);
+        return true;
+    }
+
+    internal static unsafe int eox(std.gt* i_ptrThis, int _First, int _Last, int _Dest)
+    {
+        for (; _First != _Last; _First += (int)STRING_SIZE, _Dest += (int)STRING_SIZE)
+        {
+            StrConstruct((byte*)_Dest, (byte*)_First, 1);
+        }
+        return _Dest;
+    }
+
+    internal static unsafe int dzp(int _First, int _Last, int _Dest)
+    {
+        for (; _First != _Last; _First += (int)STRING_SIZE, _Dest += (int)STRING_SIZE)
+        {
+            if (_First != _Dest)
+            {
+                StrPut((byte*)_Dest, 1, 0, (byte*)faa((std.z*)_First), fab((std.z*)_First));
+            }
+        }
+        return _Dest;
+    }
+
+    internal static unsafe void dsc(std.ay* i_ptrThis)
+    {
+        byte* ptrVect = (byte*)i_ptrThis;
+        for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)VARIABLE_SIZE)
+        {
+            InitializeSingleVar((clsSingleVar*)ptrItem, true);
+        }
+        delete((void*)*(int*)(ptrVect + 12));
+        ZeroBytes(ptrVect, 28);
+    }
+
+    internal static unsafe void eek(std.ay* i_ptrThis, std.ay.az _Where, std.ay.az _First, std.ay.az _Last, std.forward_iterator_tag _Tag)
+    {
+        uint lngCount = VecInsert((byte*)i_ptrThis, IteratorElement(&_Where), IteratorElement(&_First), IteratorElement(&_Last), VARIABLE_SIZE, CopyVariable);
+        *(int*)((byte*)i_ptrThis + 24) += (int)lngCount;
+    }
+
+    internal static unsafe void edw(std.ay* i_ptrThis, std.ay.ba* __result, std.ay.az _Where)
+    {
+        byte* ptrVect = (byte*)i_ptrThis;
+        byte* ptrItem = (byte*)IteratorElement(&_Where);
+        byte* ptrLast = (byte*)*(int*)(ptrVect + 16) - VARIABLE_SIZE;
+        InitializeSingleVar((clsSingleVar*)ptrItem, true);
+        MoveBytes(ptrItem + VARIABLE_SIZE, ptrItem, (uint)(ptrLast - ptrItem));
+        ZeroBytes(ptrLast, VARIABLE_SIZE);
+        *(int*)(ptrVect + 16) = (int)ptrLast;
+        *(int*)(ptrVect + 24) -= 1;
+        *(int*)__result = (int)i_ptrThis;
+        *((int*)__result + 1) = (int)ptrItem;
+    }
+}
