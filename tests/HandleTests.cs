@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Boomer;
 using Xunit;
@@ -24,5 +23,67 @@ public unsafe class HandleTests
             Assert.Throws<InvalidOperationException>(() => Module1.GetFileStream(ptrSlot));
         }
         File.Delete(strPath);
+    }
+
+    [Fact]
+    public void OtherSlotsKeepTheirTypesAndRejectOthers()
+    {
+        TcpClient objClient = new TcpClient();
+        de* ptrClientSlot = New<de>();
+        *(int*)ptrClientSlot = Handle(null);
+        Assert.Same(objClient, Module1.GetTcpClient(Module1.AssignHandleTarget(ptrClientSlot, objClient)));
+        Assert.Throws<InvalidCastException>(() => Module1.GetFileStream((jx*)ptrClientSlot));
+
+        dd* ptrValueSlot = New<dd>();
+        *(int*)ptrValueSlot = Handle(null);
+        Module1.AssignHandleTarget(ptrValueSlot, 42);
+        jw* ptrInfoSlot = New<jw>();
+        *(int*)ptrInfoSlot = Handle(null);
+        FileSystemInfo[] arrInfos = { new DirectoryInfo(".") };
+        Module1.AssignHandleTarget(ptrInfoSlot, arrInfos);
+        Assert.Equal(42, System.Runtime.InteropServices.GCHandle.FromIntPtr((IntPtr)(*(int*)ptrValueSlot)).Target);
+        Assert.Same(arrInfos, System.Runtime.InteropServices.GCHandle.FromIntPtr((IntPtr)(*(int*)ptrInfoSlot)).Target);
+
+        clsGenericProtocol* ptrProtocol = New<clsGenericProtocol>();
+        *(int*)((byte*)ptrProtocol + 336) = *(int*)ptrClientSlot;
+        *(int*)((byte*)ptrProtocol + 340) = *(int*)ptrClientSlot;
+        Assert.Same(objClient, Module1.GetProtocolTcpClient(ptrProtocol));
+        Assert.Throws<InvalidCastException>(() => Module1.GetProtocolUdpClient(ptrProtocol));
+        Assert.Throws<InvalidOperationException>(() => Module1.GetProtocolSslStream(ptrProtocol));
+        Module1.FreeHandle(ptrClientSlot);
+        Assert.Equal(0, *(int*)ptrClientSlot);
+    }
+
+    [Fact]
+    public void TurnOffDebugClosesTheLockOnce()
+    {
+        Mutex objLock = new Mutex();
+        Module1.g_intDebugLevel = 3;
+        Module1.m_udtDebugLock = Handle(objLock);
+        Module1.TurnOffDebug();
+        Assert.Equal(0, Module1.g_intDebugLevel);
+        Assert.Equal(0, (int)Module1.m_udtDebugLock);
+        Assert.Throws<ObjectDisposedException>(() => objLock.WaitOne(0));
+        Module1.TurnOffDebug();
+        Assert.Equal(0, (int)Module1.m_udtDebugLock);
+    }
+
+    [Fact]
+    public void DemolishXTimerStopsARunningTimer()
+    {
+        int intFired = 0;
+        Timer objTimer = new Timer(_ => Interlocked.Increment(ref intFired), null, 0, 10);
+        SpinWait.SpinUntil(() => Volatile.Read(ref intFired) > 0, 5000);
+        XTimer* ptrTimer = New<XTimer>();
+        *(int*)ptrTimer = Handle(objTimer);
+        *((byte*)ptrTimer + 12) = 1;
+        Module1.DemolishXTimer(ptrTimer, 0);
+        Assert.Equal(0, *((byte*)ptrTimer + 12));
+        Thread.Sleep(50);
+        int intFiredAtStop = Volatile.Read(ref intFired);
+        Thread.Sleep(100);
+        Assert.True(intFiredAtStop > 0);
+        Assert.Equal(intFiredAtStop, Volatile.Read(ref intFired));
+        Module1.DemolishXTimer(New<XTimer>(), 1);
     }
 }
