@@ -84,12 +84,12 @@ public unsafe class StringTests
         return ptrVector;
     }
 
-    private static string Join(std.ck* i_ptrVector)
+    private static string Join(void* i_ptrVector, bool i_bolWide = false)
     {
         string strResult = "";
         for (int ptrItem = *(int*)((byte*)i_ptrVector + 12); ptrItem != *(int*)((byte*)i_ptrVector + 16); ptrItem += 28)
         {
-            strResult += Text((std.cj*)ptrItem) + ";";
+            strResult += (i_bolWide ? Text((std.cj*)ptrItem) : Text((std.z*)ptrItem)) + ";";
         }
         return strResult;
     }
@@ -101,7 +101,7 @@ public unsafe class StringTests
         std.ck* ptrSource = WideVector("a string longer than the inline room", "b");
         int ptrSourceFirst = *(int*)((byte*)ptrSource + 12);
         Module1.InsertRange(ptrVector, Iterator<std.av>(ptrVector, *(int*)((byte*)ptrVector + 12) + 28), Iterator<std.cl>(ptrSource, ptrSourceFirst), Iterator<std.cl>(ptrSource, ptrSourceFirst + 56));
-        Assert.Equal("first;a string longer than the inline room;b;last;", Join(ptrVector));
+        Assert.Equal("first;a string longer than the inline room;b;last;", Join(ptrVector, true));
         Assert.Equal("last", Text(Module1.ElementAt(ptrVector, 3)));
         Assert.Throws<InvalidOperationException>(() => Module1.ElementAt(ptrVector, 4));
         Module1.dxv(ptrSource);
@@ -121,16 +121,6 @@ public unsafe class StringTests
             }
         }
         return ptrVector;
-    }
-
-    private static string Join(std.gt* i_ptrVector)
-    {
-        string strResult = "";
-        for (int ptrItem = *(int*)((byte*)i_ptrVector + 12); ptrItem != *(int*)((byte*)i_ptrVector + 16); ptrItem += 28)
-        {
-            strResult += Text((std.z*)ptrItem) + ";";
-        }
-        return strResult;
     }
 
     [Fact]
