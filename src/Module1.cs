@@ -42,8 +42,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// InitializeXFileSpec runs whatever the flag holds. Bit 0 decides whether the memory is also freed, and the
-    /// same pointer is returned either way.
+    /// InitializeXFileSpec releases every member whatever the flag holds. Bit 0 decides whether the
+    /// memory is also freed, and the same pointer is returned either way.
     /// </summary>
     internal static unsafe void* DemolishXFileSpec(XFileSpec* i_ptrThis, UInt32 i_dblDeleteFlag)
     {
