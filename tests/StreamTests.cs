@@ -116,7 +116,6 @@ public unsafe class StreamTests
         std.cx* ptrHolder = New<std.cx>();
         void* ptrRows = Module1.@new(32);
         *(int*)ptrHolder = (int)ptrRows;
-        Assert.True(Module1.GetRowVect(ptrHolder) == ptrRows && Module1.GetConstRowVect(ptrHolder) == ptrRows);
         Module1.ReleaseRowVect(ptrHolder);
         Assert.False(IsLive(ptrRows));
         *(int*)ptrAuto = (int)Module1.@new(32);

@@ -52,26 +52,30 @@ public unsafe class StringTests
         Module1.AppendPathSeparator(null, (enumPathStyle)i_intStyle);
     }
 
+    private static int[] Words(ie* i_ptrResult)
+    {
+        int* ptrWords = (int*)i_ptrResult;
+        return new[] { ptrWords[0], ptrWords[1], ptrWords[3], ptrWords[4], ptrWords[5] };
+    }
+
     [Fact]
     public void CategorizedBinaryOpRecordsEachForm()
     {
         std.z* strRight = Narrow("a longer right-hand side");
         ie* ptrFirst = New<ie>();
         Module1.CategorizedBinaryOp(ptrFirst, New<StrCatSeed>(), strRight);
-        Assert.Equal(new[] { 0, 2, 24, (int)Module1.faa(strRight) }, new[] { *(int*)ptrFirst, *(int*)((byte*)ptrFirst + 12), *(int*)((byte*)ptrFirst + 16), *(int*)((byte*)ptrFirst + 20) });
-
+        Assert.Equal(new[] { 0, 0, 2, 24, (int)Module1.faa(strRight) }, Words(ptrFirst));
         ie* ptrChar = New<ie>();
         Module1.CategorizedBinaryOp(ptrChar, ptrFirst, (sbyte)'x');
-        Assert.Equal(new[] { 3, (int)ptrFirst, 1, 'x' }, new[] { *(int*)ptrChar, *(int*)((byte*)ptrChar + 4), *(int*)((byte*)ptrChar + 12), *((sbyte*)ptrChar + 16) });
-
+        Assert.Equal(new[] { 3, (int)ptrFirst, 1, 'x', 0 }, Words(ptrChar));
+        std.z* strAbc = Narrow("abc");
         ie* ptrString = New<ie>();
-        Module1.CategorizedBinaryOp(ptrString, ptrChar, Narrow("abc"));
-        Assert.Equal(new[] { 3, (int)ptrChar, 2, 3 }, new[] { *(int*)ptrString, *(int*)((byte*)ptrString + 4), *(int*)((byte*)ptrString + 12), *(int*)((byte*)ptrString + 16) });
-
+        Module1.CategorizedBinaryOp(ptrString, ptrChar, strAbc);
+        Assert.Equal(new[] { 3, (int)ptrChar, 2, 3, (int)Module1.faa(strAbc) }, Words(ptrString));
         sbyte* cptrText = Module1.faa(Narrow("four"));
         ie* ptrText = New<ie>();
         Module1.CategorizedBinaryOp(ptrText, ptrString, cptrText);
-        Assert.Equal(new[] { 3, (int)ptrString, 2, 4, (int)cptrText }, new[] { *(int*)ptrText, *(int*)((byte*)ptrText + 4), *(int*)((byte*)ptrText + 12), *(int*)((byte*)ptrText + 16), *(int*)((byte*)ptrText + 20) });
+        Assert.Equal(new[] { 3, (int)ptrString, 2, 4, (int)cptrText }, Words(ptrText));
     }
 
     private static std.ck* WideVector(params string[] i_arrTexts)
