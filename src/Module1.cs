@@ -607,9 +607,9 @@ internal partial class Module1
         int hTimer = *(int*)i_ptrThis;
         if (hTimer != 0)
         {
-            // With a completion event of 0, DeleteTimerQueueTimer returns without waiting, so a
-            // callback already running may finish after this call.
-            DeleteTimerQueueTimer(g_timerQueue, hTimer, 0);
+            // A completion event of -1 makes DeleteTimerQueueTimer wait for a callback already
+            // running, so the object is not freed under it.
+            DeleteTimerQueueTimer(g_timerQueue, hTimer, -1);
         }
         if ((i_dblDeleteFlag & 1u) != 0u)
         {

@@ -85,5 +85,12 @@ public unsafe class HandleTests
         Assert.True(intFiredAtStop > 0);
         Assert.Equal(intFiredAtStop, Volatile.Read(ref intFired));
         Module1.DemolishXTimer(New<XTimer>(), 1);
+        int intCallbackState = 0;
+        Module1.CreateTimerQueueTimer(out nint hSlowTimer, 0, _ => { intCallbackState = 1; Thread.Sleep(200); intCallbackState = 2; }, null, 0, 0);
+        SpinWait.SpinUntil(() => Volatile.Read(ref intCallbackState) > 0, 5000);
+        ptrTimer = New<XTimer>();
+        *(int*)ptrTimer = (int)hSlowTimer;
+        Module1.DemolishXTimer(ptrTimer, 1);
+        Assert.Equal(2, Volatile.Read(ref intCallbackState));
     }
 }
