@@ -5,9 +5,9 @@ using Boomer;
 // Usage: mono Example.exe [number text] [Windows path]
 internal static class Program
 {
-    private static unsafe std.cj* MakeWideString(string i_strText)
+    private static unsafe std.wstring* MakeWideString(string i_strText)
     {
-        std.cj* ustrResult = (std.cj*)Module1.@new((uint)sizeof(std.cj));
+        std.wstring* ustrResult = (std.wstring*)Module1.@new((uint)sizeof(std.wstring));
         foreach (char chrNext in i_strText)
         {
             Module1.ezq(ustrResult, chrNext);
@@ -22,11 +22,11 @@ internal static class Program
 
         clsSingleVar* varText = (clsSingleVar*)Module1.@new((uint)sizeof(clsSingleVar));
         *(int*)varText = 1;
-        Module1.ezb((std.cj*)((byte*)varText + 60), MakeWideString(strNumber));
+        Module1.ezb((std.wstring*)((byte*)varText + 60), MakeWideString(strNumber));
         Console.WriteLine("MVToLng(\"{0}\") = {1}", strNumber, Module1.MVToLng(varText));
         Console.WriteLine("MVToDbl(\"{0}\") = {1}", strNumber, Module1.MVToDbl(varText));
 
-        std.cj* ustrPath = MakeWideString(strPath);
+        std.wstring* ustrPath = MakeWideString(strPath);
         Module1.AppendPathSeparator(ustrPath, enumPathStyle.PathStyle_Windows);
         Console.WriteLine("AppendPathSeparator(\"{0}\") = \"{1}\"", strPath, new string(Module1.ezs(ustrPath)));
 

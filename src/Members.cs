@@ -15,17 +15,17 @@ internal partial class Module1
     {
         ZeroBytes((byte*)i_ptrThis, VARIABLE_SIZE);
         *(int*)i_ptrThis = *(int*)i_varCopy;
-        ezb((std.cj*)((byte*)i_ptrThis + 4), (std.cj*)((byte*)i_varCopy + 4));
-        ezb((std.cj*)((byte*)i_ptrThis + 32), (std.cj*)((byte*)i_varCopy + 32));
-        ezb((std.cj*)((byte*)i_ptrThis + 60), (std.cj*)((byte*)i_varCopy + 60));
+        ezb((std.wstring*)((byte*)i_ptrThis + 4), (std.wstring*)((byte*)i_varCopy + 4));
+        ezb((std.wstring*)((byte*)i_ptrThis + 32), (std.wstring*)((byte*)i_varCopy + 32));
+        ezb((std.wstring*)((byte*)i_ptrThis + 60), (std.wstring*)((byte*)i_varCopy + 60));
         *(int*)((byte*)i_ptrThis + 88) = *(int*)((byte*)i_varCopy + 88);
         *(double*)((byte*)i_ptrThis + 96) = *(double*)((byte*)i_varCopy + 96);
         edn((clsMultiVar*)((byte*)i_ptrThis + 104), (clsMultiVar*)((byte*)i_varCopy + 104));
-        std.ck* ptrColl = (std.ck*)((byte*)i_ptrThis + 132);
+        std.vector_wstring* ptrColl = (std.vector_wstring*)((byte*)i_ptrThis + 132);
         int ptrLast = *(int*)((byte*)i_varCopy + 132 + 16);
         for (int ptrItem = *(int*)((byte*)i_varCopy + 132 + 12); ptrItem != ptrLast; ptrItem += (int)STRING_SIZE)
         {
-            exr(ptrColl, (std.cj*)ptrItem);
+            exr(ptrColl, (std.wstring*)ptrItem);
         }
         ebs((clsDateTime*)((byte*)i_ptrThis + 156), (clsDateTime*)((byte*)i_varCopy + 156));
     }
@@ -37,15 +37,15 @@ internal partial class Module1
     {
         if (i_ptrThis != i_mvarCopy)
         {
-            dsc((std.ay*)i_ptrThis);
-            std.ay.az iterWhere, iterFirst, iterLast;
+            dsc((std.vector_clsSingleVar*)i_ptrThis);
+            std.vector_clsSingleVar.const_iterator iterWhere, iterFirst, iterLast;
             *(int*)&iterWhere = (int)i_ptrThis;
             *((int*)&iterWhere + 1) = 0;
             *(int*)&iterFirst = (int)i_mvarCopy;
             *((int*)&iterFirst + 1) = *(int*)((byte*)i_mvarCopy + 12);
             *(int*)&iterLast = (int)i_mvarCopy;
             *((int*)&iterLast + 1) = *(int*)((byte*)i_mvarCopy + 16);
-            eek((std.ay*)i_ptrThis, iterWhere, iterFirst, iterLast, default(std.forward_iterator_tag));
+            eek((std.vector_clsSingleVar*)i_ptrThis, iterWhere, iterFirst, iterLast, default(std.forward_iterator_tag));
         }
     }
 
@@ -61,10 +61,10 @@ internal partial class Module1
 
     internal static unsafe void efu(clsFMPScriptItem* i_ptrThis)
     {
-        ezr((std.cj*)((byte*)i_ptrThis + 8));
-        ezr((std.cj*)((byte*)i_ptrThis + 36));
-        ezr((std.cj*)((byte*)i_ptrThis + 64));
-        ezr((std.cj*)((byte*)i_ptrThis + 92));
+        ezr((std.wstring*)((byte*)i_ptrThis + 8));
+        ezr((std.wstring*)((byte*)i_ptrThis + 36));
+        ezr((std.wstring*)((byte*)i_ptrThis + 64));
+        ezr((std.wstring*)((byte*)i_ptrThis + 92));
     }
 
     internal static unsafe void eyt(uint i_ptrBuffer)
@@ -91,7 +91,7 @@ internal partial class Module1
     {
         byte[] arrBytes = new byte[i_intCount];
         Marshal.Copy((IntPtr)(*(int*)((byte*)i_ptrThis + 336)), arrBytes, 0, i_intCount);
-        FileStream objFile = GetFileStream((jx*)&i_hFile);
+        FileStream objFile = GetFileStream((gcroot_FileStream*)&i_hFile);
         objFile.Write(arrBytes, 0, i_intCount);
         objFile.Flush();
     }
@@ -101,7 +101,7 @@ internal partial class Module1
     /// the TCP client at +336, else the connected UDP client at +340. i_bolClearAfterSend empties
     /// the text once it is sent.
     /// </summary>
-    internal static unsafe void ens(clsGenericProtocol* i_ptrThis, std.z* i_strData, bool i_bolOption1, bool i_bolClearAfterSend, bool i_bolOption3)
+    internal static unsafe void ens(clsGenericProtocol* i_ptrThis, std.@string* i_strData, bool i_bolOption1, bool i_bolClearAfterSend, bool i_bolOption3)
     {
         byte[] arrBytes = new byte[fab(i_strData)];
         Marshal.Copy((IntPtr)faa(i_strData), arrBytes, 0, arrBytes.Length);

@@ -19,7 +19,7 @@ internal partial class Module1
     /// stored word stays valid.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe dd* AssignHandleTarget(dd* i_ptrThis, ValueType i_objTarget)
+    internal static unsafe gcroot_ValueType* AssignHandleTarget(gcroot_ValueType* i_ptrThis, ValueType i_objTarget)
     {
         nint ptrthis = new IntPtr(*(Int32*)i_ptrThis);
         GCHandle ptrthis2 = (GCHandle)ptrthis;
@@ -56,11 +56,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Offset 0 holds 0 here, and 3 in the overloads that take an ie left side and store it at +4.
-    /// Offset 12 holds 1 when a single char sits at +16, and 2 when +16 and +20 hold the two values
+    /// Offset 0 holds 0 here, and 3 in the overloads that take a StrCatExpr left side and store it at
+    /// +4. Offset 12 holds 1 when a single char sits at +16, and 2 when +16 and +20 hold the two values
     /// taken from the right-hand side.
     /// </summary>
-    internal static unsafe ie* CategorizedBinaryOp(ie* __result, StrCatSeed* i_seedLHS, std.z* i_strRHS)
+    internal static unsafe StrCatExpr* CategorizedBinaryOp(StrCatExpr* __result, StrCatSeed* i_seedLHS, std.@string* i_strRHS)
     {
         *(int*)__result = 0;
         *(int*)((byte*)__result + 12) = 2;
@@ -69,7 +69,7 @@ internal partial class Module1
         return __result;
     }
 
-    internal static unsafe ie* CategorizedBinaryOp(ie* __result, ie* i_scatLHS, sbyte i_chrRHS)
+    internal static unsafe StrCatExpr* CategorizedBinaryOp(StrCatExpr* __result, StrCatExpr* i_scatLHS, sbyte i_chrRHS)
     {
         *(int*)__result = 3;
         *(int*)((byte*)__result + 4) = (int)i_scatLHS;
@@ -78,7 +78,7 @@ internal partial class Module1
         return __result;
     }
 
-    internal static unsafe ie* CategorizedBinaryOp(ie* __result, ie* i_scatLHS, std.z* i_strRHS)
+    internal static unsafe StrCatExpr* CategorizedBinaryOp(StrCatExpr* __result, StrCatExpr* i_scatLHS, std.@string* i_strRHS)
     {
         *(int*)__result = 3;
         *(int*)((byte*)__result + 4) = (int)i_scatLHS;
@@ -88,7 +88,7 @@ internal partial class Module1
         return __result;
     }
 
-    internal static unsafe ie* CategorizedBinaryOp(ie* __result, ie* i_scatLHS, sbyte* i_cptrRHS)
+    internal static unsafe StrCatExpr* CategorizedBinaryOp(StrCatExpr* __result, StrCatExpr* i_scatLHS, sbyte* i_cptrRHS)
     {
         *(int*)__result = 3;
         *(int*)((byte*)__result + 4) = (int)i_scatLHS;
@@ -106,12 +106,12 @@ internal partial class Module1
 
     internal static unsafe void DemolishclsMultiVar(clsMultiVar* i_ptrThis)
     {
-        dsc((std.ay*)i_ptrThis);
+        dsc((std.vector_clsSingleVar*)i_ptrThis);
     }
 
-    internal static unsafe std.cj* GetRefToUString(clsSingleVar* i_theVar)
+    internal static unsafe std.wstring* GetRefToUString(clsSingleVar* i_theVar)
     {
-        return (std.cj*)((byte*)i_theVar + 4);
+        return (std.wstring*)((byte*)i_theVar + 4);
     }
 
     internal static unsafe clsMultiVar* GetRefToMV(clsSingleVar* i_theVar)
@@ -127,11 +127,11 @@ internal partial class Module1
     internal static unsafe void InitializeMVLng(clsSingleVar* i_theVar, Int32 i_lngValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.cj*)((byte*)i_theVar + 60));
+        ezr((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.ay*)((byte*)i_theVar + 104));
-        dxv((std.ck*)((byte*)i_theVar + 132));
+        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 2;
         *(int*)((byte*)i_theVar + 88) = i_lngValue;
     }
@@ -139,11 +139,11 @@ internal partial class Module1
     internal static unsafe void InitializeMVDbl(clsSingleVar* i_theVar, double i_dblValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.cj*)((byte*)i_theVar + 60));
+        ezr((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.ay*)((byte*)i_theVar + 104));
-        dxv((std.ck*)((byte*)i_theVar + 132));
+        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 3;
         *(double*)((byte*)i_theVar + 96) = i_dblValue;
     }
@@ -151,37 +151,37 @@ internal partial class Module1
     internal static unsafe void InitializeMVMV(clsSingleVar* i_theVar, clsMultiVar* i_mvarValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.cj*)((byte*)i_theVar + 60));
+        ezr((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
         clsSingleVar* ptrMvVarValue = (clsSingleVar*)((byte*)i_theVar + 104);
-        dsc((std.ay*)ptrMvVarValue);
-        dxv((std.ck*)((byte*)i_theVar + 132));
+        dsc((std.vector_clsSingleVar*)ptrMvVarValue);
+        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 5;
         edn((clsMultiVar*)ptrMvVarValue, i_mvarValue);
     }
 
-    internal static unsafe void InitializeMVUStr(clsSingleVar* i_theVar, std.cj* i_ustrValue)
+    internal static unsafe void InitializeMVUStr(clsSingleVar* i_theVar, std.wstring* i_ustrValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.cj*)((byte*)i_theVar + 60));
+        ezr((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.ay*)((byte*)i_theVar + 104));
+        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
         clsSingleVar* ptrCollValue = (clsSingleVar*)((byte*)i_theVar + 132);
-        dxv((std.ck*)ptrCollValue);
+        dxv((std.vector_wstring*)ptrCollValue);
         *(int*)i_theVar = 6;
-        exr((std.ck*)ptrCollValue, i_ustrValue);
+        exr((std.vector_wstring*)ptrCollValue, i_ustrValue);
     }
 
     internal static unsafe void InitializeMVDT(clsSingleVar* i_theVar, clsDateTime* i_dtValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.cj*)((byte*)i_theVar + 60));
+        ezr((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.ay*)((byte*)i_theVar + 104));
-        dxv((std.ck*)((byte*)i_theVar + 132));
+        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 7;
         ebs((clsDateTime*)((byte*)i_theVar + 156), i_dtValue);
     }
@@ -195,14 +195,14 @@ internal partial class Module1
         *(int*)i_theVar = 0;
         if (i_bolClearName)
         {
-            ezr((std.cj*)((byte*)i_theVar + 4));
-            ezr((std.cj*)((byte*)i_theVar + 32));
+            ezr((std.wstring*)((byte*)i_theVar + 4));
+            ezr((std.wstring*)((byte*)i_theVar + 32));
         }
-        ezr((std.cj*)((byte*)i_theVar + 60));
+        ezr((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.ay*)((byte*)i_theVar + 104));
-        dxv((std.ck*)((byte*)i_theVar + 132));
+        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ internal partial class Module1
         case 0:
             // wcstol with base 0 takes the base from the prefix: "0x1A" gives 26, "010" gives 8,
             // and text with no leading number gives 0.
-            lngResult = wcstol(ezs((std.cj*)((byte*)i_theVar + 60)), 0, 0);
+            lngResult = wcstol(ezs((std.wstring*)((byte*)i_theVar + 60)), 0, 0);
             break;
         case 1:
             lngResult = *(int*)((byte*)i_theVar + 88);
@@ -228,7 +228,7 @@ internal partial class Module1
             lngResult = (Int32)(*(double*)((byte*)i_theVar + 96));
             break;
         case 3:
-            lngResult = wcstol(ezs((std.cj*)((byte*)i_theVar + 60)), 0, 0);
+            lngResult = wcstol(ezs((std.wstring*)((byte*)i_theVar + 60)), 0, 0);
             break;
         case 4:
             // This word lies inside the block at +104 returned by GetRefToMV. It is the same word
@@ -256,7 +256,7 @@ internal partial class Module1
         switch ((*(int*)i_theVar) - 1)
         {
         case 0:
-            dblResult = wcstod(ezs((std.cj*)((byte*)i_theVar + 60)), 0);
+            dblResult = wcstod(ezs((std.wstring*)((byte*)i_theVar + 60)), 0);
             break;
         case 1:
             dblResult = *(int*)((byte*)i_theVar + 88);
@@ -265,7 +265,7 @@ internal partial class Module1
             dblResult = *(double*)((byte*)i_theVar + 96);
             break;
         case 3:
-            dblResult = wcstod(ezs((std.cj*)((byte*)i_theVar + 60)), 0);
+            dblResult = wcstod(ezs((std.wstring*)((byte*)i_theVar + 60)), 0);
             break;
         case 4:
             // Here the word is read as unsigned, so -1 becomes 4294967295.0, while MVToLng returns
@@ -283,7 +283,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorNotEqual(std.ay.az* i_iterLHS, std.ay.az* i_iterRHS)
+    internal static unsafe bool IteratorNotEqual(std.vector_clsSingleVar.const_iterator* i_iterLHS, std.vector_clsSingleVar.const_iterator* i_iterRHS)
     {
         uint ptrContainer = (uint)(*(int*)i_iterLHS);
         // Both iterators must carry the same non-null container word at offset 0, or the
@@ -300,7 +300,7 @@ internal partial class Module1
     /// A null _Ptr sets the flag before returning, so finally frees nothing. If dqo throws, the
     /// flag stays false and _Ptr goes back through delete before the exception leaves.
     /// </summary>
-    internal static unsafe void ConstructSingleVar(std.dq* i_ptrThis, clsSingleVar* _Ptr, clsSingleVar* _Val)
+    internal static unsafe void ConstructSingleVar(std.allocator_clsSingleVar* i_ptrThis, clsSingleVar* _Ptr, clsSingleVar* _Val)
     {
         void* ptrMemory = (void*)_Ptr;
         bool bolConstructed = false;
@@ -323,7 +323,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void InsertRange(std.ay* i_ptrThis, std.ay.az _Where, std.ay.az _First, std.ay.az _Last)
+    internal static unsafe void InsertRange(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.const_iterator _Where, std.vector_clsSingleVar.const_iterator _First, std.vector_clsSingleVar.const_iterator _Last)
     {
         std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
         eek(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
@@ -373,10 +373,10 @@ internal partial class Module1
         return !(ebl(i_dtCompare) < ebl(i_dtThisDate));
     }
 
-    internal static unsafe std.ay.ba* dVectAssignCopy(clsMultiVar* i_ptrThis, std.ay.ba* __that, std.ay.ba i_iterVar)
+    internal static unsafe std.vector_clsSingleVar.iterator* dVectAssignCopy(clsMultiVar* i_ptrThis, std.vector_clsSingleVar.iterator* __that, std.vector_clsSingleVar.iterator i_iterVar)
     {
-        std.ay.az iterCopy = i_iterVar;
-        edw((std.ay*)i_ptrThis, __that, iterCopy);
+        std.vector_clsSingleVar.const_iterator iterCopy = i_iterVar;
+        edw((std.vector_clsSingleVar*)i_ptrThis, __that, iterCopy);
         return __that;
     }
 
@@ -387,10 +387,10 @@ internal partial class Module1
         {
             *(int*)i_ptrThis = *(int*)i_udtCopy;
             *(int*)((byte*)i_ptrThis + 4) = *(int*)((byte*)i_udtCopy + 4);
-            ezb((std.cj*)((byte*)i_ptrThis + 8), (std.cj*)((byte*)i_udtCopy + 8));
-            ezb((std.cj*)((byte*)i_ptrThis + 36), (std.cj*)((byte*)i_udtCopy + 36));
-            ezb((std.cj*)((byte*)i_ptrThis + 64), (std.cj*)((byte*)i_udtCopy + 64));
-            ezb((std.cj*)((byte*)i_ptrThis + 92), (std.cj*)((byte*)i_udtCopy + 92));
+            ezb((std.wstring*)((byte*)i_ptrThis + 8), (std.wstring*)((byte*)i_udtCopy + 8));
+            ezb((std.wstring*)((byte*)i_ptrThis + 36), (std.wstring*)((byte*)i_udtCopy + 36));
+            ezb((std.wstring*)((byte*)i_ptrThis + 64), (std.wstring*)((byte*)i_udtCopy + 64));
+            ezb((std.wstring*)((byte*)i_ptrThis + 92), (std.wstring*)((byte*)i_udtCopy + 92));
             *(int*)((byte*)i_ptrThis + 124) = *(int*)((byte*)i_udtCopy + 124);
             *((byte*)i_ptrThis + 128) = *((byte*)i_udtCopy + 128);
             *((byte*)i_ptrThis + 129) = *((byte*)i_udtCopy + 129);
@@ -402,7 +402,7 @@ internal partial class Module1
         return i_ptrThis;
     }
 
-    internal static unsafe void DestroyAt(std.jp* i_ptrThis)
+    internal static unsafe void DestroyAt(std.auto_ptr* i_ptrThis)
     {
         delete((void*)(*(int*)i_ptrThis));
     }
@@ -411,7 +411,7 @@ internal partial class Module1
     /// Elements are 140 bytes apart, and each goes through efu before the block is freed. +12, +16
     /// and +20 are zeroed whether or not a block was held, so a second call does nothing.
     /// </summary>
-    internal static unsafe void DestroyScriptItems(std.jo* i_ptrThis)
+    internal static unsafe void DestroyScriptItems(std.vector_clsFMPScriptItem* i_ptrThis)
     {
         uint ptrFirst = (uint)(*(int*)((byte*)i_ptrThis + 12));
         if (ptrFirst != 0u)
@@ -433,7 +433,7 @@ internal partial class Module1
         *(int*)((byte*)i_ptrThis + 20) = 0;
     }
 
-    internal static unsafe void InsertRange(std.ck* i_ptrThis, std.av _Where, std.cl _First, std.cl _Last)
+    internal static unsafe void InsertRange(std.vector_wstring* i_ptrThis, std.vector_wstring.const_iterator _Where, std.vector_wstring.iterator _First, std.vector_wstring.iterator _Last)
     {
         std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
         ege(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
@@ -509,7 +509,7 @@ internal partial class Module1
         return g_fshtFMAPIVersion >= 52;
     }
 
-    internal static unsafe void ReleaseRowVect(std.cx* i_ptrThis)
+    internal static unsafe void ReleaseRowVect(std.auto_ptr_RowVect* i_ptrThis)
     {
         uint ptrRowVect = (uint)(*(int*)i_ptrThis);
         if (ptrRowVect != 0u)
@@ -518,12 +518,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe fmx.RowVect* GetRowVect(std.cx* i_ptrThis)
+    internal static unsafe fmx.RowVect* GetRowVect(std.auto_ptr_RowVect* i_ptrThis)
     {
         return (fmx.RowVect*)(*(int*)i_ptrThis);
     }
 
-    internal static unsafe fmx.RowVect* GetConstRowVect(std.cx* i_ptrThis)
+    internal static unsafe fmx.RowVect* GetConstRowVect(std.auto_ptr_RowVect* i_ptrThis)
     {
         return (fmx.RowVect*)(*(int*)i_ptrThis);
     }
@@ -550,9 +550,9 @@ internal partial class Module1
         *(bool*)((byte*)i_ptrThis + 34) = i_bolNew;
     }
 
-    internal static unsafe void SetUTF8Text(clsUnicodeStr_UTF8* i_ptrThis, std.cj* i_ustrNew)
+    internal static unsafe void SetUTF8Text(clsUnicodeStr_UTF8* i_ptrThis, std.wstring* i_ustrNew)
     {
-        ezb((std.cj*)((byte*)i_ptrThis + 468), i_ustrNew);
+        ezb((std.wstring*)((byte*)i_ptrThis + 468), i_ustrNew);
     }
 
     internal static unsafe void clsUnicodeStr_UCS2_OnUCS2Update(XTimer* i_udtTimer)
@@ -575,9 +575,9 @@ internal partial class Module1
     {
         if ((void*)g_ustrPluginVersionStr != (void*)i_ptrThis && g_ustrPluginVersionStr != null)
         {
-            ezb((std.cj*)((byte*)i_ptrThis + 304), (std.cj*)((byte*)g_ustrPluginVersionStr + 304));
-            ezb((std.cj*)((byte*)i_ptrThis + 332), (std.cj*)((byte*)g_ustrPluginVersionStr + 332));
-            ezb((std.cj*)((byte*)i_ptrThis + 360), (std.cj*)((byte*)g_ustrPluginVersionStr + 360));
+            ezb((std.wstring*)((byte*)i_ptrThis + 304), (std.wstring*)((byte*)g_ustrPluginVersionStr + 304));
+            ezb((std.wstring*)((byte*)i_ptrThis + 332), (std.wstring*)((byte*)g_ustrPluginVersionStr + 332));
+            ezb((std.wstring*)((byte*)i_ptrThis + 360), (std.wstring*)((byte*)g_ustrPluginVersionStr + 360));
             *(int*)((byte*)i_ptrThis + 388) = *(int*)((byte*)g_ustrPluginVersionStr + 388);
             *(int*)((byte*)i_ptrThis + 392) = *(int*)((byte*)g_ustrPluginVersionStr + 392);
             ebs((clsDateTime*)((byte*)i_ptrThis + 396), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 396));
@@ -699,11 +699,11 @@ internal partial class Module1
     /// FlushPendingData. Before that, data for which fac returns true only sets the byte and stays
     /// out of the transcript. Other data leaves the transcript flag as the caller set it.
     /// </summary>
-    internal static unsafe void OnMacRomanDataReceived(clsUnicodeStr_MacRoman* i_ptrThis, std.z* i_strRemoteAddress, std.z* i_strNewData, bool* io_bolIncludeInTranscript)
+    internal static unsafe void OnMacRomanDataReceived(clsUnicodeStr_MacRoman* i_ptrThis, std.@string* i_strRemoteAddress, std.@string* i_strNewData, bool* io_bolIncludeInTranscript)
     {
         if (*((byte*)i_ptrThis + 468) != 0)
         {
-            ezy((std.z*)((byte*)i_ptrThis + 440), i_strNewData);
+            ezy((std.@string*)((byte*)i_ptrThis + 440), i_strNewData);
             *io_bolIncludeInTranscript = true;
             FlushPendingData((clsGenericProtocol*)i_ptrThis);
         }
@@ -725,21 +725,21 @@ internal partial class Module1
 
     internal static unsafe void InitializeXFileSpecPaths(XFileSpec* i_ptrThis)
     {
-        ezr((std.cj*)((byte*)i_ptrThis + 80));
-        ezr((std.cj*)((byte*)i_ptrThis + 108));
-        ezr((std.cj*)((byte*)i_ptrThis + 136));
-        ezr((std.cj*)((byte*)i_ptrThis + 164));
+        ezr((std.wstring*)((byte*)i_ptrThis + 80));
+        ezr((std.wstring*)((byte*)i_ptrThis + 108));
+        ezr((std.wstring*)((byte*)i_ptrThis + 136));
+        ezr((std.wstring*)((byte*)i_ptrThis + 164));
     }
 
     internal static unsafe void InitializeXFileSpec(XFileSpec* i_ptrThis)
     {
-        dxv((std.ck*)i_ptrThis);
-        ezr((std.cj*)((byte*)i_ptrThis + 24));
-        ezr((std.cj*)((byte*)i_ptrThis + 52));
-        ezr((std.cj*)((byte*)i_ptrThis + 80));
-        ezr((std.cj*)((byte*)i_ptrThis + 108));
-        ezr((std.cj*)((byte*)i_ptrThis + 136));
-        ezr((std.cj*)((byte*)i_ptrThis + 164));
+        dxv((std.vector_wstring*)i_ptrThis);
+        ezr((std.wstring*)((byte*)i_ptrThis + 24));
+        ezr((std.wstring*)((byte*)i_ptrThis + 52));
+        ezr((std.wstring*)((byte*)i_ptrThis + 80));
+        ezr((std.wstring*)((byte*)i_ptrThis + 108));
+        ezr((std.wstring*)((byte*)i_ptrThis + 136));
+        ezr((std.wstring*)((byte*)i_ptrThis + 164));
     }
 
     /// <summary>
@@ -747,7 +747,7 @@ internal partial class Module1
     /// path unchanged. An empty path gets the separator, "C:\data" becomes "C:\data\", and
     /// "C:\data\" stays as it is.
     /// </summary>
-    internal static unsafe void AppendPathSeparator(std.cj* io_ustrPath, enumPathStyle i_intPathStyle)
+    internal static unsafe void AppendPathSeparator(std.wstring* io_ustrPath, enumPathStyle i_intPathStyle)
     {
         if (io_ustrPath == null)
         {
@@ -773,7 +773,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.cj* ElementAt(std.ck* i_ptrThis, uint _Pos)
+    internal static unsafe std.wstring* ElementAt(std.vector_wstring* i_ptrThis, uint _Pos)
     {
         // _Pos is unsigned, so only the upper bound is checked. With 56 bytes between +12 and +16
         // there are 2 elements, valid positions are 0 and 1, and position 1 addresses first + 28.
@@ -781,11 +781,11 @@ internal partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        return (std.cj*)((int)(_Pos * 28u) + *(int*)((byte*)i_ptrThis + 12));
+        return (std.wstring*)((int)(_Pos * 28u) + *(int*)((byte*)i_ptrThis + 12));
     }
 
     [DebuggerStepThrough]
-    internal static unsafe jw* AssignHandleTarget(jw* i_ptrThis, FileSystemInfo[] i_arrTarget)
+    internal static unsafe gcroot_FileSystemInfoArray* AssignHandleTarget(gcroot_FileSystemInfoArray* i_ptrThis, FileSystemInfo[] i_arrTarget)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;
@@ -838,7 +838,7 @@ internal partial class Module1
     /// handle.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandle(jx* i_ptrThis)
+    internal static unsafe void FreeHandle(gcroot_FileStream* i_ptrThis)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;
@@ -847,7 +847,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe jx* AssignHandleTarget(jx* i_ptrThis, FileStream i_objTarget)
+    internal static unsafe gcroot_FileStream* AssignHandleTarget(gcroot_FileStream* i_ptrThis, FileStream i_objTarget)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;
@@ -859,7 +859,7 @@ internal partial class Module1
     /// The cast throws InvalidCastException if the handle holds another type, and a null target
     /// returns null.
     /// </summary>
-    internal static unsafe FileStream GetFileStream(jx* i_ptrThis)
+    internal static unsafe FileStream GetFileStream(gcroot_FileStream* i_ptrThis)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;
@@ -870,8 +870,8 @@ internal partial class Module1
     internal static unsafe bool SeekStream(XStream* i_ptrThis, long i_intPos, int i_intDir)
     {
         // The fields at +24 and +52 go through ezr on every call, whatever the direction.
-        ezr((std.cj*)((byte*)i_ptrThis + 24));
-        ezr((std.cj*)((byte*)i_ptrThis + 52));
+        ezr((std.wstring*)((byte*)i_ptrThis + 24));
+        ezr((std.wstring*)((byte*)i_ptrThis + 52));
         long lngLength;
         long lngNewPos;
         // Direction 0 counts from the start, 1 from the end and 2 from the current position, and
@@ -937,7 +937,7 @@ internal partial class Module1
         return true;
     }
 
-    internal static unsafe void OnGenericDataReceived(clsGenericProtocol* i_ptrThis, std.z* i_strRemoteAddress, std.z* i_strNewData, bool* io_bolIncludeInTranscript)
+    internal static unsafe void OnGenericDataReceived(clsGenericProtocol* i_ptrThis, std.@string* i_strRemoteAddress, std.@string* i_strNewData, bool* io_bolIncludeInTranscript)
     {
     }
 
@@ -975,7 +975,7 @@ internal partial class Module1
     {
         if (*((byte*)i_ptrThis + 304) != 0)
         {
-            std.z* ptrPending = (std.z*)((byte*)i_ptrThis + 88);
+            std.@string* ptrPending = (std.@string*)((byte*)i_ptrThis + 88);
             if (!fac(ptrPending))
             {
                 *((sbyte*)i_ptrThis + 312) = 1;
@@ -990,7 +990,7 @@ internal partial class Module1
     /// at +20) by one of three paths: reuse existing elements, grow within capacity, or release and
     /// reallocate. Self-assignment returns the vector unchanged.
     /// </summary>
-    internal static unsafe std.gt* AssignStringVector(std.gt* i_ptrThis, std.gt* _Right)
+    internal static unsafe std.vector_string* AssignStringVector(std.vector_string* i_ptrThis, std.vector_string* _Right)
     {
         if (i_ptrThis != _Right)
         {
@@ -1011,9 +1011,9 @@ internal partial class Module1
                 // each surplus element, and last moves to first + lngNewSize * 28.
                 if ((uint)lngNewSize <= (uint)lngOldSize)
                 {
-                    std.z* ptrNewLast = (std.z*)dzp(ptrRightFirst, ptrRightLast, ptrMyFirst);
-                    std.z* ptrOldLast = (std.z*)(*(int*)((byte*)i_ptrThis + 16));
-                    for (std.z* ptrItem = ptrNewLast; ptrItem != ptrOldLast; ptrItem = (std.z*)((byte*)ptrItem + 28))
+                    std.@string* ptrNewLast = (std.@string*)dzp(ptrRightFirst, ptrRightLast, ptrMyFirst);
+                    std.@string* ptrOldLast = (std.@string*)(*(int*)((byte*)i_ptrThis + 16));
+                    for (std.@string* ptrItem = ptrNewLast; ptrItem != ptrOldLast; ptrItem = (std.@string*)((byte*)ptrItem + 28))
                     {
                         eyr(ptrItem);
                     }
@@ -1035,7 +1035,7 @@ internal partial class Module1
                     if ((uint)lngNewSize <= (uint)lngCapacity)
                     {
                         int ptrSourceFirst = *(int*)((byte*)_Right + 12);
-                        std.z* ptrSourceMid = (std.z*)(lngOldSize * 28 + ptrSourceFirst);
+                        std.@string* ptrSourceMid = (std.@string*)(lngOldSize * 28 + ptrSourceFirst);
                         dzp(ptrSourceFirst, (int)ptrSourceMid, ptrMyFirst);
                         *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, (int)ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
                     }
@@ -1046,8 +1046,8 @@ internal partial class Module1
                         // only if dyn returns true.
                         if (ptrMyFirst != 0)
                         {
-                            std.z* ptrEnd = (std.z*)ptrMyLast;
-                            for (std.z* ptrItem = (std.z*)ptrMyFirst; ptrItem != ptrEnd; ptrItem = (std.z*)((byte*)ptrItem + 28))
+                            std.@string* ptrEnd = (std.@string*)ptrMyLast;
+                            for (std.@string* ptrItem = (std.@string*)ptrMyFirst; ptrItem != ptrEnd; ptrItem = (std.@string*)((byte*)ptrItem + 28))
                             {
                                 eyr(ptrItem);
                             }
@@ -1066,7 +1066,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandle(de* i_ptrThis)
+    internal static unsafe void FreeHandle(gcroot_TcpClient* i_ptrThis)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1075,7 +1075,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe de* AssignHandleTarget(de* i_ptrThis, TcpClient i_objTarget)
+    internal static unsafe gcroot_TcpClient* AssignHandleTarget(gcroot_TcpClient* i_ptrThis, TcpClient i_objTarget)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1083,7 +1083,7 @@ internal partial class Module1
         return i_ptrThis;
     }
 
-    internal static unsafe TcpClient GetTcpClient(de* i_ptrThis)
+    internal static unsafe TcpClient GetTcpClient(gcroot_TcpClient* i_ptrThis)
     {
         IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
         GCHandle handle = (GCHandle)handlePtr;

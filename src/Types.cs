@@ -5,12 +5,12 @@ using System.Runtime.InteropServices;
 namespace Boomer
 {
     // Handle slots: +0 holds the value of an allocated GCHandle.
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct dd { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jw { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jx { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct de { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_ValueType { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_FileSystemInfoArray { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_FileStream { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_TcpClient { }
 
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ie { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct StrCatExpr { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct StrCatSeed { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct clsDateTime { }
     [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct clsMultiVar { }

@@ -8,29 +8,33 @@ using Boomer;
 
 namespace std
 {
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct z { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct cj { }
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ck { }
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct gt { }
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct jo { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct av { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct cl { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jp { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cx { }
-    internal struct dq { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct @string { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct wstring { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct vector_string { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct vector_clsFMPScriptItem { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct auto_ptr { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct auto_ptr_RowVect { }
+    internal struct allocator_clsSingleVar { }
     internal struct forward_iterator_tag { }
 
-    [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct ay
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    internal struct vector_wstring
     {
-        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct az { }
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct const_iterator { }
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct iterator { }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 28)]
+    internal struct vector_clsSingleVar
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct const_iterator { }
 
         [StructLayout(LayoutKind.Sequential, Size = 8)]
-        internal struct ba
+        internal struct iterator
         {
-            public static unsafe implicit operator az(ba i_iterThat)
+            public static unsafe implicit operator const_iterator(iterator i_iterThat)
             {
-                return *(az*)&i_iterThat;
+                return *(const_iterator*)&i_iterThat;
             }
         }
     }
@@ -111,12 +115,12 @@ internal partial class Module1
         StrPut(i_ptrDest, i_intWidth, 0, StrText(i_ptrSource, i_intWidth), *(uint*)(i_ptrSource + 20));
     }
 
-    internal static unsafe void ezr(std.cj* i_ptrThis)
+    internal static unsafe void ezr(std.wstring* i_ptrThis)
     {
         StrFree((byte*)i_ptrThis, 2);
     }
 
-    internal static unsafe void ezb(std.cj* i_ptrThis, std.cj* i_ustrRight)
+    internal static unsafe void ezb(std.wstring* i_ptrThis, std.wstring* i_ustrRight)
     {
         if (i_ptrThis != i_ustrRight)
         {
@@ -124,54 +128,54 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe char* ezs(std.cj* i_ptrThis)
+    internal static unsafe char* ezs(std.wstring* i_ptrThis)
     {
         return (char*)StrText((byte*)i_ptrThis, 2);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ezc(std.cj* i_ptrThis)
+    internal static unsafe bool ezc(std.wstring* i_ptrThis)
     {
         return ezj(i_ptrThis) == 0u;
     }
 
-    internal static unsafe uint ezj(std.cj* i_ptrThis)
+    internal static unsafe uint ezj(std.wstring* i_ptrThis)
     {
         return *(uint*)((byte*)i_ptrThis + 20);
     }
 
-    internal static unsafe char* ezi(std.cj* i_ptrThis, uint _Off)
+    internal static unsafe char* ezi(std.wstring* i_ptrThis, uint _Off)
     {
         return ezs(i_ptrThis) + _Off;
     }
 
-    internal static unsafe void ezq(std.cj* i_ptrThis, char _Ch)
+    internal static unsafe void ezq(std.wstring* i_ptrThis, char _Ch)
     {
         StrPut((byte*)i_ptrThis, 2, ezj(i_ptrThis), (byte*)&_Ch, 1);
     }
 
-    internal static unsafe uint fab(std.z* i_ptrThis)
+    internal static unsafe uint fab(std.@string* i_ptrThis)
     {
         return *(uint*)((byte*)i_ptrThis + 20);
     }
 
-    internal static unsafe sbyte* faa(std.z* i_ptrThis)
+    internal static unsafe sbyte* faa(std.@string* i_ptrThis)
     {
         return (sbyte*)StrText((byte*)i_ptrThis, 1);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool fac(std.z* i_ptrThis)
+    internal static unsafe bool fac(std.@string* i_ptrThis)
     {
         return fab(i_ptrThis) == 0u;
     }
 
-    internal static unsafe void ezy(std.z* i_ptrThis, std.z* i_strRight)
+    internal static unsafe void ezy(std.@string* i_ptrThis, std.@string* i_strRight)
     {
         StrPut((byte*)i_ptrThis, 1, fab(i_ptrThis), (byte*)faa(i_strRight), fab(i_strRight));
     }
 
-    internal static unsafe void eyr(std.z* i_ptrThis)
+    internal static unsafe void eyr(std.@string* i_ptrThis)
     {
         StrFree((byte*)i_ptrThis, 1);
     }
@@ -247,39 +251,39 @@ internal partial class Module1
         return *(int*)((byte*)i_ptrIter + 4);
     }
 
-    internal static unsafe void dxv(std.ck* i_ptrThis)
+    internal static unsafe void dxv(std.vector_wstring* i_ptrThis)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)STRING_SIZE)
         {
-            ezr((std.cj*)ptrItem);
+            ezr((std.wstring*)ptrItem);
         }
         delete((void*)*(int*)(ptrVect + 12));
         ZeroBytes(ptrVect + 12, 12);
     }
 
-    internal static unsafe void exr(std.ck* i_ptrThis, std.cj* _Val)
+    internal static unsafe void exr(std.vector_wstring* i_ptrThis, std.wstring* _Val)
     {
         VecInsert((byte*)i_ptrThis, *(int*)((byte*)i_ptrThis + 16), (int)_Val, (int)_Val + (int)STRING_SIZE, STRING_SIZE, CopyWideString);
     }
 
-    internal static unsafe void ege(std.ck* i_ptrThis, std.av _Where, std.cl _First, std.cl _Last, std.forward_iterator_tag _Tag)
+    internal static unsafe void ege(std.vector_wstring* i_ptrThis, std.vector_wstring.const_iterator _Where, std.vector_wstring.iterator _First, std.vector_wstring.iterator _Last, std.forward_iterator_tag _Tag)
     {
         VecInsert((byte*)i_ptrThis, IteratorElement(&_Where), IteratorElement(&_First), IteratorElement(&_Last), STRING_SIZE, CopyWideString);
     }
 
-    internal static unsafe void dxs(std.gt* i_ptrThis)
+    internal static unsafe void dxs(std.vector_string* i_ptrThis)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)STRING_SIZE)
         {
-            eyr((std.z*)ptrItem);
+            eyr((std.@string*)ptrItem);
         }
         *(int*)(ptrVect + 16) = *(int*)(ptrVect + 12);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dyn(std.gt* i_ptrThis, uint _Count)
+    internal static unsafe bool dyn(std.vector_string* i_ptrThis, uint _Count)
     {
         if (_Count == 0u)
         {
@@ -292,7 +296,7 @@ internal partial class Module1
         return true;
     }
 
-    internal static unsafe int eox(std.gt* i_ptrThis, int _First, int _Last, int _Dest)
+    internal static unsafe int eox(std.vector_string* i_ptrThis, int _First, int _Last, int _Dest)
     {
         for (; _First != _Last; _First += (int)STRING_SIZE, _Dest += (int)STRING_SIZE)
         {
@@ -307,13 +311,13 @@ internal partial class Module1
         {
             if (_First != _Dest)
             {
-                StrPut((byte*)_Dest, 1, 0, (byte*)faa((std.z*)_First), fab((std.z*)_First));
+                StrPut((byte*)_Dest, 1, 0, (byte*)faa((std.@string*)_First), fab((std.@string*)_First));
             }
         }
         return _Dest;
     }
 
-    internal static unsafe void dsc(std.ay* i_ptrThis)
+    internal static unsafe void dsc(std.vector_clsSingleVar* i_ptrThis)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)VARIABLE_SIZE)
@@ -324,13 +328,13 @@ internal partial class Module1
         ZeroBytes(ptrVect, 28);
     }
 
-    internal static unsafe void eek(std.ay* i_ptrThis, std.ay.az _Where, std.ay.az _First, std.ay.az _Last, std.forward_iterator_tag _Tag)
+    internal static unsafe void eek(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.const_iterator _Where, std.vector_clsSingleVar.const_iterator _First, std.vector_clsSingleVar.const_iterator _Last, std.forward_iterator_tag _Tag)
     {
         uint lngCount = VecInsert((byte*)i_ptrThis, IteratorElement(&_Where), IteratorElement(&_First), IteratorElement(&_Last), VARIABLE_SIZE, CopyVariable);
         *(int*)((byte*)i_ptrThis + 24) += (int)lngCount;
     }
 
-    internal static unsafe void edw(std.ay* i_ptrThis, std.ay.ba* __result, std.ay.az _Where)
+    internal static unsafe void edw(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.iterator* __result, std.vector_clsSingleVar.const_iterator _Where)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         byte* ptrItem = (byte*)IteratorElement(&_Where);

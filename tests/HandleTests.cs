@@ -14,7 +14,7 @@ public unsafe class HandleTests
         string strPath = Path.GetTempFileName();
         using (FileStream objFile = new FileStream(strPath, FileMode.Open))
         {
-            jx* ptrSlot = New<jx>();
+            gcroot_FileStream* ptrSlot = New<gcroot_FileStream>();
             *(int*)ptrSlot = Handle(null);
             Module1.AssignHandleTarget(ptrSlot, objFile);
             Assert.Same(objFile, Module1.GetFileStream(ptrSlot));
@@ -29,15 +29,15 @@ public unsafe class HandleTests
     public void OtherSlotsKeepTheirTypesAndRejectOthers()
     {
         TcpClient objClient = new TcpClient();
-        de* ptrClientSlot = New<de>();
+        gcroot_TcpClient* ptrClientSlot = New<gcroot_TcpClient>();
         *(int*)ptrClientSlot = Handle(null);
         Assert.Same(objClient, Module1.GetTcpClient(Module1.AssignHandleTarget(ptrClientSlot, objClient)));
-        Assert.Throws<InvalidCastException>(() => Module1.GetFileStream((jx*)ptrClientSlot));
+        Assert.Throws<InvalidCastException>(() => Module1.GetFileStream((gcroot_FileStream*)ptrClientSlot));
 
-        dd* ptrValueSlot = New<dd>();
+        gcroot_ValueType* ptrValueSlot = New<gcroot_ValueType>();
         *(int*)ptrValueSlot = Handle(null);
         Module1.AssignHandleTarget(ptrValueSlot, 42);
-        jw* ptrInfoSlot = New<jw>();
+        gcroot_FileSystemInfoArray* ptrInfoSlot = New<gcroot_FileSystemInfoArray>();
         *(int*)ptrInfoSlot = Handle(null);
         FileSystemInfo[] arrInfos = { new DirectoryInfo(".") };
         Module1.AssignHandleTarget(ptrInfoSlot, arrInfos);

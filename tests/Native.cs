@@ -15,9 +15,9 @@ internal static unsafe class Native
         return (T*)Module1.@new((uint)sizeof(T));
     }
 
-    internal static std.cj* Wide(string i_strText)
+    internal static std.wstring* Wide(string i_strText)
     {
-        std.cj* ustrResult = New<std.cj>();
+        std.wstring* ustrResult = New<std.wstring>();
         foreach (char chrNext in i_strText)
         {
             Module1.ezq(ustrResult, chrNext);
@@ -25,19 +25,19 @@ internal static unsafe class Native
         return ustrResult;
     }
 
-    internal static string Text(std.cj* i_ustrThis)
+    internal static string Text(std.wstring* i_ustrThis)
     {
         return new string(Module1.ezs(i_ustrThis));
     }
 
     internal static string Text(void* i_ptrObject, int i_intOffset)
     {
-        return Text((std.cj*)((byte*)i_ptrObject + i_intOffset));
+        return Text((std.wstring*)((byte*)i_ptrObject + i_intOffset));
     }
 
-    internal static std.z* Narrow(string i_strText)
+    internal static std.@string* Narrow(string i_strText)
     {
-        std.z* strResult = New<std.z>();
+        std.@string* strResult = New<std.@string>();
         byte* ptrText = (byte*)strResult + 4;
         if (i_strText.Length > 15)
         {
@@ -53,7 +53,7 @@ internal static unsafe class Native
         return strResult;
     }
 
-    internal static string Text(std.z* i_strThis)
+    internal static string Text(std.@string* i_strThis)
     {
         return new string(Module1.faa(i_strThis), 0, (int)Module1.fab(i_strThis));
     }

@@ -21,7 +21,7 @@ public unsafe class StreamTests
     {
         XStream* ptrStream = New<XStream>();
         *(long*)((byte*)ptrStream + 8) = 100;
-        Module1.ezb((std.cj*)((byte*)ptrStream + 24), Wide("cached name"));
+        Module1.ezb((std.wstring*)((byte*)ptrStream + 24), Wide("cached name"));
         Assert.Equal(new long[] { 40, 100, 70, 70, 0, 100, 0, 30, 50 }, new[] {
             SeekTo(ptrStream, 0, 40, 0), SeekTo(ptrStream, 0, 140, 0),
             SeekTo(ptrStream, 0, 30, 1), SeekTo(ptrStream, 0, -30, 1), SeekTo(ptrStream, 0, 100, 1),
@@ -87,13 +87,13 @@ public unsafe class StreamTests
                 Assert.Equal(1, *((byte*)ptrProtocol + 468));
                 Assert.False(*bolInTranscript);
 
-                std.z* strPending = (std.z*)((byte*)ptrProtocol + 88);
+                std.@string* strPending = (std.@string*)((byte*)ptrProtocol + 88);
                 Module1.ezy(strPending, Narrow("pending text"));
                 Module1.OnMacRomanDataReceived(ptrProtocol, Narrow("peer"), Narrow("more "), bolInTranscript);
                 Module1.OnMacRomanDataReceived(ptrProtocol, Narrow("peer"), Narrow("data"), bolInTranscript);
                 Module1.FlushPendingData((clsGenericProtocol*)ptrProtocol);
                 Assert.True(*bolInTranscript);
-                Assert.Equal("more data", Text((std.z*)((byte*)ptrProtocol + 440)));
+                Assert.Equal("more data", Text((std.@string*)((byte*)ptrProtocol + 440)));
                 Assert.Equal(0, *((byte*)ptrProtocol + 312));
                 objClient.Close();
                 Assert.Equal("pending text", new StreamReader(objServer.GetStream()).ReadToEnd());
@@ -113,7 +113,7 @@ public unsafe class StreamTests
         Module1.ReleaseParameterExtractor(New<clsParameterExtractor>());
 
         fmx.RowVectAutoPtr* ptrAuto = New<fmx.RowVectAutoPtr>();
-        std.cx* ptrHolder = New<std.cx>();
+        std.auto_ptr_RowVect* ptrHolder = New<std.auto_ptr_RowVect>();
         void* ptrRows = Module1.@new(32);
         *(int*)ptrHolder = (int)ptrRows;
         Module1.ReleaseRowVect(ptrHolder);
@@ -122,7 +122,7 @@ public unsafe class StreamTests
         Module1.ReleaseRowVectAutoPtr(ptrAuto);
         Assert.False(IsLive((void*)*(int*)ptrAuto));
         Module1.ReleaseRowVectAutoPtr(New<fmx.RowVectAutoPtr>());
-        Module1.ReleaseRowVect(New<std.cx>());
+        Module1.ReleaseRowVect(New<std.auto_ptr_RowVect>());
 
         Module1.g_fshtFMAPIVersion = 51;
         Assert.False(Module1.RunningUnderFM_11_0_Plus());

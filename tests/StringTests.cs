@@ -8,10 +8,10 @@ public unsafe class StringTests
     private static XFileSpec* MakeFileSpec()
     {
         XFileSpec* ptrSpec = New<XFileSpec>();
-        Module1.exr((std.ck*)ptrSpec, Wide("volume"));
+        Module1.exr((std.vector_wstring*)ptrSpec, Wide("volume"));
         for (int intOffset = 24; intOffset <= 164; intOffset += 28)
         {
-            Module1.ezb((std.cj*)((byte*)ptrSpec + intOffset), Wide("path number " + intOffset));
+            Module1.ezb((std.wstring*)((byte*)ptrSpec + intOffset), Wide("path number " + intOffset));
         }
         return ptrSpec;
     }
@@ -21,7 +21,7 @@ public unsafe class StringTests
     {
         XFileSpec* ptrSpec = MakeFileSpec();
         Module1.InitializeXFileSpecPaths(ptrSpec);
-        Assert.Equal("volume", Text(Module1.ElementAt((std.ck*)ptrSpec, 0)));
+        Assert.Equal("volume", Text(Module1.ElementAt((std.vector_wstring*)ptrSpec, 0)));
         Assert.Equal("path number 24", Text(ptrSpec, 24));
         Assert.Equal("path number 52", Text(ptrSpec, 52));
         Assert.Equal("", Text(ptrSpec, 80) + Text(ptrSpec, 108) + Text(ptrSpec, 136) + Text(ptrSpec, 164));
@@ -46,13 +46,13 @@ public unsafe class StringTests
     [InlineData("a/b", 7, "a/b")]
     public void AppendPathSeparatorEndsThePath(string i_strPath, int i_intStyle, string i_strExpected)
     {
-        std.cj* ustrPath = Wide(i_strPath);
+        std.wstring* ustrPath = Wide(i_strPath);
         Module1.AppendPathSeparator(ustrPath, (enumPathStyle)i_intStyle);
         Assert.Equal(i_strExpected, Text(ustrPath));
         Module1.AppendPathSeparator(null, (enumPathStyle)i_intStyle);
     }
 
-    private static int[] Words(ie* i_ptrResult)
+    private static int[] Words(StrCatExpr* i_ptrResult)
     {
         int* ptrWords = (int*)i_ptrResult;
         return new[] { ptrWords[0], ptrWords[1], ptrWords[3], ptrWords[4], ptrWords[5] };
@@ -61,26 +61,26 @@ public unsafe class StringTests
     [Fact]
     public void CategorizedBinaryOpRecordsEachForm()
     {
-        std.z* strRight = Narrow("a longer right-hand side");
-        ie* ptrFirst = New<ie>();
+        std.@string* strRight = Narrow("a longer right-hand side");
+        StrCatExpr* ptrFirst = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrFirst, New<StrCatSeed>(), strRight);
         Assert.Equal(new[] { 0, 0, 2, 24, (int)Module1.faa(strRight) }, Words(ptrFirst));
-        ie* ptrChar = New<ie>();
+        StrCatExpr* ptrChar = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrChar, ptrFirst, (sbyte)'x');
         Assert.Equal(new[] { 3, (int)ptrFirst, 1, 'x', 0 }, Words(ptrChar));
-        std.z* strAbc = Narrow("abc");
-        ie* ptrString = New<ie>();
+        std.@string* strAbc = Narrow("abc");
+        StrCatExpr* ptrString = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrString, ptrChar, strAbc);
         Assert.Equal(new[] { 3, (int)ptrChar, 2, 3, (int)Module1.faa(strAbc) }, Words(ptrString));
         sbyte* cptrText = Module1.faa(Narrow("four"));
-        ie* ptrText = New<ie>();
+        StrCatExpr* ptrText = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrText, ptrString, cptrText);
         Assert.Equal(new[] { 3, (int)ptrString, 2, 4, (int)cptrText }, Words(ptrText));
     }
 
-    private static std.ck* WideVector(params string[] i_arrTexts)
+    private static std.vector_wstring* WideVector(params string[] i_arrTexts)
     {
-        std.ck* ptrVector = New<std.ck>();
+        std.vector_wstring* ptrVector = New<std.vector_wstring>();
         foreach (string strText in i_arrTexts)
         {
             Module1.exr(ptrVector, Wide(strText));
@@ -93,7 +93,7 @@ public unsafe class StringTests
         string strResult = "";
         for (int ptrItem = *(int*)((byte*)i_ptrVector + 12); ptrItem != *(int*)((byte*)i_ptrVector + 16); ptrItem += 28)
         {
-            strResult += (i_bolWide ? Text((std.cj*)ptrItem) : Text((std.z*)ptrItem)) + ";";
+            strResult += (i_bolWide ? Text((std.wstring*)ptrItem) : Text((std.@string*)ptrItem)) + ";";
         }
         return strResult;
     }
@@ -101,10 +101,10 @@ public unsafe class StringTests
     [Fact]
     public void InsertRangeAndElementAtOnWideStringVectors()
     {
-        std.ck* ptrVector = WideVector("first", "last");
-        std.ck* ptrSource = WideVector("a string longer than the inline room", "b");
+        std.vector_wstring* ptrVector = WideVector("first", "last");
+        std.vector_wstring* ptrSource = WideVector("a string longer than the inline room", "b");
         int ptrSourceFirst = *(int*)((byte*)ptrSource + 12);
-        Module1.InsertRange(ptrVector, Iterator<std.av>(ptrVector, *(int*)((byte*)ptrVector + 12) + 28), Iterator<std.cl>(ptrSource, ptrSourceFirst), Iterator<std.cl>(ptrSource, ptrSourceFirst + 56));
+        Module1.InsertRange(ptrVector, Iterator<std.vector_wstring.const_iterator>(ptrVector, *(int*)((byte*)ptrVector + 12) + 28), Iterator<std.vector_wstring.iterator>(ptrSource, ptrSourceFirst), Iterator<std.vector_wstring.iterator>(ptrSource, ptrSourceFirst + 56));
         Assert.Equal("first;a string longer than the inline room;b;last;", Join(ptrVector, true));
         Assert.Equal("last", Text(Module1.ElementAt(ptrVector, 3)));
         Assert.Throws<InvalidOperationException>(() => Module1.ElementAt(ptrVector, 4));
@@ -112,9 +112,9 @@ public unsafe class StringTests
         Assert.Equal("a string longer than the inline room", Text(Module1.ElementAt(ptrVector, 1)));
     }
 
-    private static std.gt* NarrowVector(int i_intCapacity, params string[] i_arrTexts)
+    private static std.vector_string* NarrowVector(int i_intCapacity, params string[] i_arrTexts)
     {
-        std.gt* ptrVector = New<std.gt>();
+        std.vector_string* ptrVector = New<std.vector_string>();
         if (i_intCapacity > 0)
         {
             Module1.dyn(ptrVector, (uint)i_intCapacity);
@@ -130,29 +130,29 @@ public unsafe class StringTests
     [Fact]
     public void AssignStringVectorTakesEachPath()
     {
-        std.gt* ptrThree = NarrowVector(3, "one", "two", "a third string past the inline room");
-        std.gt* ptrShrunk = NarrowVector(4, "w", "x", "y", "z");
+        std.vector_string* ptrThree = NarrowVector(3, "one", "two", "a third string past the inline room");
+        std.vector_string* ptrShrunk = NarrowVector(4, "w", "x", "y", "z");
         int ptrBlock = *(int*)((byte*)ptrShrunk + 12);
         Module1.AssignStringVector(ptrShrunk, ptrThree);
         Assert.Equal("one;two;a third string past the inline room;", Join(ptrShrunk));
         Assert.Equal(ptrBlock, *(int*)((byte*)ptrShrunk + 12));
 
-        std.gt* ptrGrown = NarrowVector(4, "w", "x");
+        std.vector_string* ptrGrown = NarrowVector(4, "w", "x");
         ptrBlock = *(int*)((byte*)ptrGrown + 12);
         Module1.AssignStringVector(ptrGrown, ptrThree);
         Assert.Equal("one;two;a third string past the inline room;", Join(ptrGrown));
         Assert.Equal(ptrBlock, *(int*)((byte*)ptrGrown + 12));
 
-        std.gt* ptrSmall = NarrowVector(1, "w");
+        std.vector_string* ptrSmall = NarrowVector(1, "w");
         Module1.AssignStringVector(ptrSmall, ptrThree);
         Assert.Equal("one;two;a third string past the inline room;", Join(ptrSmall));
-        std.gt* ptrNone = New<std.gt>();
+        std.vector_string* ptrNone = New<std.vector_string>();
         Module1.AssignStringVector(ptrNone, ptrThree);
         Assert.Equal(Join(ptrThree), Join(ptrNone));
 
         Assert.True(Module1.AssignStringVector(ptrThree, ptrThree) == ptrThree);
         Assert.Equal("one;two;a third string past the inline room;", Join(ptrThree));
-        Module1.AssignStringVector(ptrThree, New<std.gt>());
+        Module1.AssignStringVector(ptrThree, New<std.vector_string>());
         Assert.Equal("", Join(ptrThree));
     }
 
@@ -177,9 +177,9 @@ public unsafe class StringTests
         Assert.Equal("héllo", Text(ptrText, 468));
 
         clsUnicodeStr_Base* ptrVersion = New<clsUnicodeStr_Base>();
-        Module1.ezb((std.cj*)((byte*)ptrVersion + 304), Wide("Plug-in"));
-        Module1.ezb((std.cj*)((byte*)ptrVersion + 332), Wide("1.2"));
-        Module1.ezb((std.cj*)((byte*)ptrVersion + 360), Wide("build"));
+        Module1.ezb((std.wstring*)((byte*)ptrVersion + 304), Wide("Plug-in"));
+        Module1.ezb((std.wstring*)((byte*)ptrVersion + 332), Wide("1.2"));
+        Module1.ezb((std.wstring*)((byte*)ptrVersion + 360), Wide("build"));
         int[] arrWords = { 5, 7, 1000, 2000 };
         for (int i = 0; i < 4; i++)
         {

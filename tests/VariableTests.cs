@@ -9,7 +9,7 @@ public unsafe class VariableTests
     {
         clsSingleVar* varResult = New<clsSingleVar>();
         *(int*)varResult = i_intTag;
-        Module1.ezb((std.cj*)((byte*)varResult + 60), Wide(i_strText));
+        Module1.ezb((std.wstring*)((byte*)varResult + 60), Wide(i_strText));
         return varResult;
     }
 
@@ -43,7 +43,7 @@ public unsafe class VariableTests
         clsSingleVar* arrValues = (clsSingleVar*)Module1.@new(2 * 160);
         Module1.InitializeMVLng(arrValues, 1);
         Module1.InitializeMVUStr((clsSingleVar*)((byte*)arrValues + 160), Wide("two"));
-        Module1.InsertRange((std.ay*)mvarTwo, Iterator<std.ay.az>(mvarTwo, 0), Iterator<std.ay.az>(null, (int)arrValues), Iterator<std.ay.az>(null, (int)arrValues + 320));
+        Module1.InsertRange((std.vector_clsSingleVar*)mvarTwo, Iterator<std.vector_clsSingleVar.const_iterator>(mvarTwo, 0), Iterator<std.vector_clsSingleVar.const_iterator>(null, (int)arrValues), Iterator<std.vector_clsSingleVar.const_iterator>(null, (int)arrValues + 320));
         Module1.InitializeMVMV(varValue, mvarTwo);
         Assert.Equal(new[] { 5.0, 2, 2 }, new[] { *(int*)varValue, Module1.MVToLng(varValue), Module1.MVToDbl(varValue) });
         Assert.False(Module1.IsMultiVarEmpty(Module1.GetRefToMV(varValue)));
@@ -74,14 +74,14 @@ public unsafe class VariableTests
         Module1.InitializeMVDbl((clsSingleVar*)((byte*)arrValues + 320), 2.5);
         clsMultiVar* mvarList = New<clsMultiVar>();
         Assert.True(Module1.IsMultiVarEmpty(mvarList));
-        Module1.InsertRange((std.ay*)mvarList, Iterator<std.ay.az>(mvarList, 0), Iterator<std.ay.az>(null, (int)arrValues), Iterator<std.ay.az>(null, (int)arrValues + 480));
+        Module1.InsertRange((std.vector_clsSingleVar*)mvarList, Iterator<std.vector_clsSingleVar.const_iterator>(mvarList, 0), Iterator<std.vector_clsSingleVar.const_iterator>(null, (int)arrValues), Iterator<std.vector_clsSingleVar.const_iterator>(null, (int)arrValues + 480));
         Module1.InitializeSingleVar((clsSingleVar*)((byte*)arrValues + 160), true);
         int ptrFirst = *(int*)((byte*)mvarList + 12);
         Assert.Equal(3, *(int*)((byte*)mvarList + 24));
-        Assert.Equal("a text past the inline room", Text((std.cj*)(*(int*)((byte*)ptrFirst + 160 + 132 + 12))));
+        Assert.Equal("a text past the inline room", Text((std.wstring*)(*(int*)((byte*)ptrFirst + 160 + 132 + 12))));
 
-        std.ay.ba* iterNext = New<std.ay.ba>();
-        Module1.dVectAssignCopy(mvarList, iterNext, Iterator<std.ay.ba>(mvarList, ptrFirst));
+        std.vector_clsSingleVar.iterator* iterNext = New<std.vector_clsSingleVar.iterator>();
+        Module1.dVectAssignCopy(mvarList, iterNext, Iterator<std.vector_clsSingleVar.iterator>(mvarList, ptrFirst));
         Assert.Equal(new[] { (int)mvarList, ptrFirst }, new[] { *(int*)iterNext, *((int*)iterNext + 1) });
         Assert.Equal(2, *(int*)((byte*)mvarList + 24));
         Assert.Equal(6, *(int*)ptrFirst);
@@ -105,15 +105,15 @@ public unsafe class VariableTests
     {
         clsMultiVar* mvarOne = New<clsMultiVar>();
         clsMultiVar* mvarTwo = New<clsMultiVar>();
-        std.ay.az* iterA = New<std.ay.az>();
-        std.ay.az* iterB = New<std.ay.az>();
-        *iterA = Iterator<std.ay.az>(mvarOne, 100);
-        *iterB = Iterator<std.ay.az>(mvarOne, 260);
+        std.vector_clsSingleVar.const_iterator* iterA = New<std.vector_clsSingleVar.const_iterator>();
+        std.vector_clsSingleVar.const_iterator* iterB = New<std.vector_clsSingleVar.const_iterator>();
+        *iterA = Iterator<std.vector_clsSingleVar.const_iterator>(mvarOne, 100);
+        *iterB = Iterator<std.vector_clsSingleVar.const_iterator>(mvarOne, 260);
         Assert.True(Module1.IteratorNotEqual(iterA, iterB));
         Assert.False(Module1.IteratorNotEqual(iterA, iterA));
-        *iterB = Iterator<std.ay.az>(mvarTwo, 100);
+        *iterB = Iterator<std.vector_clsSingleVar.const_iterator>(mvarTwo, 100);
         Assert.Throws<InvalidOperationException>(() => Module1.IteratorNotEqual(iterA, iterB));
-        *iterA = Iterator<std.ay.az>(null, 100);
+        *iterA = Iterator<std.vector_clsSingleVar.const_iterator>(null, 100);
         Assert.Throws<InvalidOperationException>(() => Module1.IteratorNotEqual(iterA, iterA));
     }
 
@@ -151,7 +151,7 @@ public unsafe class VariableTests
         }
         foreach (int intOffset in new[] { 8, 36, 64, 92 })
         {
-            Module1.ezb((std.cj*)((byte*)i_ptrItem + intOffset), Wide("script item text " + (i_intSeed + intOffset)));
+            Module1.ezb((std.wstring*)((byte*)i_ptrItem + intOffset), Wide("script item text " + (i_intSeed + intOffset)));
         }
     }
 
@@ -179,7 +179,7 @@ public unsafe class VariableTests
         Module1.operator_Assign(ptrSource, ptrSource);
         Assert.Equal(Describe(ptrTarget), Describe(ptrSource));
 
-        std.jo* ptrList = New<std.jo>();
+        std.vector_clsFMPScriptItem* ptrList = New<std.vector_clsFMPScriptItem>();
         clsFMPScriptItem* arrItems = (clsFMPScriptItem*)Module1.@new(3 * 140);
         clsFMPScriptItem* arrCopies = (clsFMPScriptItem*)Module1.@new(3 * 140);
         for (int i = 0; i < 3; i++)
@@ -198,7 +198,7 @@ public unsafe class VariableTests
         Assert.Equal(new[] { 0, 0, 0 }, new[] { *(int*)((byte*)ptrList + 12), *(int*)((byte*)ptrList + 16), *(int*)((byte*)ptrList + 20) });
         Module1.DestroyScriptItems(ptrList);
 
-        std.jp* ptrOwner = New<std.jp>();
+        std.auto_ptr* ptrOwner = New<std.auto_ptr>();
         *(int*)ptrOwner = (int)arrItems;
         Module1.DestroyAt(ptrOwner);
         Assert.False(IsLive(arrItems));
