@@ -10,7 +10,7 @@ internal static class Program
         std.wstring* ustrResult = (std.wstring*)Module1.@new((uint)sizeof(std.wstring));
         foreach (char chrNext in i_strText)
         {
-            Module1.ezq(ustrResult, chrNext);
+            Module1.AppendWStringChar(ustrResult, chrNext);
         }
         return ustrResult;
     }
@@ -22,13 +22,13 @@ internal static class Program
 
         clsSingleVar* varText = (clsSingleVar*)Module1.@new((uint)sizeof(clsSingleVar));
         *(int*)varText = 1;
-        Module1.ezb((std.wstring*)((byte*)varText + 60), MakeWideString(strNumber));
+        Module1.AssignWString((std.wstring*)((byte*)varText + 60), MakeWideString(strNumber));
         Console.WriteLine("MVToLng(\"{0}\") = {1}", strNumber, Module1.MVToLng(varText));
         Console.WriteLine("MVToDbl(\"{0}\") = {1}", strNumber, Module1.MVToDbl(varText));
 
         std.wstring* ustrPath = MakeWideString(strPath);
         Module1.AppendPathSeparator(ustrPath, enumPathStyle.PathStyle_Windows);
-        Console.WriteLine("AppendPathSeparator(\"{0}\") = \"{1}\"", strPath, new string(Module1.ezs(ustrPath)));
+        Console.WriteLine("AppendPathSeparator(\"{0}\") = \"{1}\"", strPath, new string(Module1.GetWStringText(ustrPath)));
 
         XStream* ptrStream = (XStream*)Module1.@new((uint)sizeof(XStream));
         *(long*)((byte*)ptrStream + 8) = strPath.Length;

@@ -64,8 +64,8 @@ internal partial class Module1
     {
         *(int*)__result = 0;
         *(int*)((byte*)__result + 12) = 2;
-        *(int*)((byte*)__result + 16) = (int)fab(i_strRHS);
-        *(int*)((byte*)__result + 20) = (int)faa(i_strRHS);
+        *(int*)((byte*)__result + 16) = (int)GetStringLength(i_strRHS);
+        *(int*)((byte*)__result + 20) = (int)GetStringText(i_strRHS);
         return __result;
     }
 
@@ -83,8 +83,8 @@ internal partial class Module1
         *(int*)__result = 3;
         *(int*)((byte*)__result + 4) = (int)i_scatLHS;
         *(int*)((byte*)__result + 12) = 2;
-        *(int*)((byte*)__result + 16) = (int)fab(i_strRHS);
-        *(int*)((byte*)__result + 20) = (int)faa(i_strRHS);
+        *(int*)((byte*)__result + 16) = (int)GetStringLength(i_strRHS);
+        *(int*)((byte*)__result + 20) = (int)GetStringText(i_strRHS);
         return __result;
     }
 
@@ -93,7 +93,7 @@ internal partial class Module1
         *(int*)__result = 3;
         *(int*)((byte*)__result + 4) = (int)i_scatLHS;
         *(int*)((byte*)__result + 12) = 2;
-        *(int*)((byte*)__result + 16) = (int)ezv(i_cptrRHS);
+        *(int*)((byte*)__result + 16) = (int)strlen(i_cptrRHS);
         *(int*)((byte*)__result + 20) = (int)i_cptrRHS;
         return __result;
     }
@@ -106,7 +106,7 @@ internal partial class Module1
 
     internal static unsafe void DemolishclsMultiVar(clsMultiVar* i_ptrThis)
     {
-        dsc((std.vector_clsSingleVar*)i_ptrThis);
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)i_ptrThis);
     }
 
     internal static unsafe std.wstring* GetRefToUString(clsSingleVar* i_theVar)
@@ -127,11 +127,11 @@ internal partial class Module1
     internal static unsafe void InitializeMVLng(clsSingleVar* i_theVar, Int32 i_lngValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.wstring*)((byte*)i_theVar + 60));
+        ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
-        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        ReleaseWStringVector((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 2;
         *(int*)((byte*)i_theVar + 88) = i_lngValue;
     }
@@ -139,11 +139,11 @@ internal partial class Module1
     internal static unsafe void InitializeMVDbl(clsSingleVar* i_theVar, double i_dblValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.wstring*)((byte*)i_theVar + 60));
+        ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
-        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        ReleaseWStringVector((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 3;
         *(double*)((byte*)i_theVar + 96) = i_dblValue;
     }
@@ -151,39 +151,39 @@ internal partial class Module1
     internal static unsafe void InitializeMVMV(clsSingleVar* i_theVar, clsMultiVar* i_mvarValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.wstring*)((byte*)i_theVar + 60));
+        ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
         clsSingleVar* ptrMvVarValue = (clsSingleVar*)((byte*)i_theVar + 104);
-        dsc((std.vector_clsSingleVar*)ptrMvVarValue);
-        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)ptrMvVarValue);
+        ReleaseWStringVector((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 5;
-        edn((clsMultiVar*)ptrMvVarValue, i_mvarValue);
+        AssignMultiVar((clsMultiVar*)ptrMvVarValue, i_mvarValue);
     }
 
     internal static unsafe void InitializeMVUStr(clsSingleVar* i_theVar, std.wstring* i_ustrValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.wstring*)((byte*)i_theVar + 60));
+        ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
         clsSingleVar* ptrCollValue = (clsSingleVar*)((byte*)i_theVar + 132);
-        dxv((std.vector_wstring*)ptrCollValue);
+        ReleaseWStringVector((std.vector_wstring*)ptrCollValue);
         *(int*)i_theVar = 6;
-        exr((std.vector_wstring*)ptrCollValue, i_ustrValue);
+        PushBackWString((std.vector_wstring*)ptrCollValue, i_ustrValue);
     }
 
     internal static unsafe void InitializeMVDT(clsSingleVar* i_theVar, clsDateTime* i_dtValue)
     {
         *(int*)i_theVar = 0;
-        ezr((std.wstring*)((byte*)i_theVar + 60));
+        ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
-        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        ReleaseWStringVector((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 7;
-        ebs((clsDateTime*)((byte*)i_theVar + 156), i_dtValue);
+        AssignDateTime((clsDateTime*)((byte*)i_theVar + 156), i_dtValue);
     }
 
     /// <summary>
@@ -195,14 +195,14 @@ internal partial class Module1
         *(int*)i_theVar = 0;
         if (i_bolClearName)
         {
-            ezr((std.wstring*)((byte*)i_theVar + 4));
-            ezr((std.wstring*)((byte*)i_theVar + 32));
+            ReleaseWString((std.wstring*)((byte*)i_theVar + 4));
+            ReleaseWString((std.wstring*)((byte*)i_theVar + 32));
         }
-        ezr((std.wstring*)((byte*)i_theVar + 60));
+        ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        dsc((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
-        dxv((std.vector_wstring*)((byte*)i_theVar + 132));
+        ReleaseSingleVarVector((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
+        ReleaseWStringVector((std.vector_wstring*)((byte*)i_theVar + 132));
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ internal partial class Module1
         case 0:
             // wcstol with base 0 takes the base from the prefix: "0x1A" gives 26, "010" gives 8,
             // and text with no leading number gives 0.
-            lngResult = wcstol(ezs((std.wstring*)((byte*)i_theVar + 60)), 0, 0);
+            lngResult = wcstol(GetWStringText((std.wstring*)((byte*)i_theVar + 60)), 0, 0);
             break;
         case 1:
             lngResult = *(int*)((byte*)i_theVar + 88);
@@ -228,7 +228,7 @@ internal partial class Module1
             lngResult = (Int32)(*(double*)((byte*)i_theVar + 96));
             break;
         case 3:
-            lngResult = wcstol(ezs((std.wstring*)((byte*)i_theVar + 60)), 0, 0);
+            lngResult = wcstol(GetWStringText((std.wstring*)((byte*)i_theVar + 60)), 0, 0);
             break;
         case 4:
             // This word lies inside the block at +104 returned by GetRefToMV. It is the same word
@@ -241,7 +241,7 @@ internal partial class Module1
             lngResult = (*(int*)((byte*)i_theVar + 132 + 16) - *(int*)((byte*)i_theVar + 132 + 12)) / 28;
             break;
         case 6:
-            lngResult = (Int32)ebl((clsDateTime*)((byte*)i_theVar + 156));
+            lngResult = (Int32)GetDateTimeSeconds((clsDateTime*)((byte*)i_theVar + 156));
             break;
         }
         return lngResult;
@@ -256,7 +256,7 @@ internal partial class Module1
         switch ((*(int*)i_theVar) - 1)
         {
         case 0:
-            dblResult = wcstod(ezs((std.wstring*)((byte*)i_theVar + 60)), 0);
+            dblResult = wcstod(GetWStringText((std.wstring*)((byte*)i_theVar + 60)), 0);
             break;
         case 1:
             dblResult = *(int*)((byte*)i_theVar + 88);
@@ -265,7 +265,7 @@ internal partial class Module1
             dblResult = *(double*)((byte*)i_theVar + 96);
             break;
         case 3:
-            dblResult = wcstod(ezs((std.wstring*)((byte*)i_theVar + 60)), 0);
+            dblResult = wcstod(GetWStringText((std.wstring*)((byte*)i_theVar + 60)), 0);
             break;
         case 4:
             // Here the word is read as unsigned, so -1 becomes 4294967295.0, while MVToLng returns
@@ -276,7 +276,7 @@ internal partial class Module1
             dblResult = (uint)((*(int*)((byte*)i_theVar + 132 + 16) - *(int*)((byte*)i_theVar + 132 + 12)) / 28);
             break;
         case 6:
-            dblResult = ebl((clsDateTime*)((byte*)i_theVar + 156));
+            dblResult = GetDateTimeSeconds((clsDateTime*)((byte*)i_theVar + 156));
             break;
         }
         return dblResult;
@@ -297,8 +297,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// A null _Ptr sets the flag before returning, so finally frees nothing. If dqo throws, the
-    /// flag stays false and _Ptr goes back through delete before the exception leaves.
+    /// A null _Ptr sets the flag before returning, so finally frees nothing. If CopyConstructSingleVar
+    /// throws, the flag stays false and _Ptr goes back through delete before the exception leaves.
     /// </summary>
     internal static unsafe void ConstructSingleVar(std.allocator_clsSingleVar* i_ptrThis, clsSingleVar* _Ptr, clsSingleVar* _Val)
     {
@@ -311,7 +311,7 @@ internal partial class Module1
                 bolConstructed = true;
                 return;
             }
-            dqo(_Ptr, _Val);
+            CopyConstructSingleVar(_Ptr, _Val);
             bolConstructed = true;
         }
         finally
@@ -326,12 +326,12 @@ internal partial class Module1
     internal static unsafe void InsertRange(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.const_iterator _Where, std.vector_clsSingleVar.const_iterator _First, std.vector_clsSingleVar.const_iterator _Last)
     {
         std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
-        eek(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
+        InsertForwardRange(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
     }
 
     /// <summary>
-    /// eva runs only when g_fudtFMProduct is at most 2 and the value at +388 of the version record
-    /// is not 5. The window at +56 is deleted and zeroed on every path, so a second call deletes
+    /// CloseDynamicWindow runs only when g_fudtFMProduct is at most 2 and the value at +388 of the version
+    /// record is not 5. The window at +56 is deleted and zeroed on every path, so a second call deletes
     /// nothing.
     /// </summary>
     internal static unsafe void DemolishUserMenuForm(clsLADialog* i_ptrThis)
@@ -340,16 +340,16 @@ internal partial class Module1
         {
             if (g_ustrPluginVersionStr == null || *(int*)((byte*)g_ustrPluginVersionStr + 388) != 5)
             {
-                // When +56 is zero, eeo runs first and the word is read again, so eva acts on what
-                // eeo left there.
+                // When +56 is zero, MakeLADialogWindow runs first and the word is read again, so
+                // CloseDynamicWindow acts on what MakeLADialogWindow left there.
                 if (*(int*)((byte*)i_ptrThis + 56) == 0)
                 {
-                    eeo(i_ptrThis);
+                    MakeLADialogWindow(i_ptrThis);
                 }
                 uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 56));
                 if (dlgHandle != 0u)
                 {
-                    eva(dlgHandle);
+                    CloseDynamicWindow(dlgHandle);
                 }
             }
         }
@@ -357,7 +357,7 @@ internal partial class Module1
         if (ptrWindow != 0u)
         {
             clsDynamicWindow* ptrChild = (clsDynamicWindow*)ptrWindow;
-            eus(ptrChild);
+            DemolishDynamicWindow(ptrChild);
             delete((void*)ptrChild);
         }
         *(int*)((byte*)i_ptrThis + 56) = 0;
@@ -370,13 +370,13 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool LessThanOrEqual(clsDateTime* i_dtThisDate, clsDateTime* i_dtCompare)
     {
-        return !(ebl(i_dtCompare) < ebl(i_dtThisDate));
+        return !(GetDateTimeSeconds(i_dtCompare) < GetDateTimeSeconds(i_dtThisDate));
     }
 
-    internal static unsafe std.vector_clsSingleVar.iterator* dVectAssignCopy(clsMultiVar* i_ptrThis, std.vector_clsSingleVar.iterator* __that, std.vector_clsSingleVar.iterator i_iterVar)
+    internal static unsafe std.vector_clsSingleVar.iterator* EraseMultiVarValue(clsMultiVar* i_ptrThis, std.vector_clsSingleVar.iterator* __that, std.vector_clsSingleVar.iterator i_iterVar)
     {
         std.vector_clsSingleVar.const_iterator iterCopy = i_iterVar;
-        edw((std.vector_clsSingleVar*)i_ptrThis, __that, iterCopy);
+        EraseSingleVar((std.vector_clsSingleVar*)i_ptrThis, __that, iterCopy);
         return __that;
     }
 
@@ -387,17 +387,17 @@ internal partial class Module1
         {
             *(int*)i_ptrThis = *(int*)i_udtCopy;
             *(int*)((byte*)i_ptrThis + 4) = *(int*)((byte*)i_udtCopy + 4);
-            ezb((std.wstring*)((byte*)i_ptrThis + 8), (std.wstring*)((byte*)i_udtCopy + 8));
-            ezb((std.wstring*)((byte*)i_ptrThis + 36), (std.wstring*)((byte*)i_udtCopy + 36));
-            ezb((std.wstring*)((byte*)i_ptrThis + 64), (std.wstring*)((byte*)i_udtCopy + 64));
-            ezb((std.wstring*)((byte*)i_ptrThis + 92), (std.wstring*)((byte*)i_udtCopy + 92));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 8), (std.wstring*)((byte*)i_udtCopy + 8));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 36), (std.wstring*)((byte*)i_udtCopy + 36));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 64), (std.wstring*)((byte*)i_udtCopy + 64));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 92), (std.wstring*)((byte*)i_udtCopy + 92));
             *(int*)((byte*)i_ptrThis + 124) = *(int*)((byte*)i_udtCopy + 124);
             *((byte*)i_ptrThis + 128) = *((byte*)i_udtCopy + 128);
             *((byte*)i_ptrThis + 129) = *((byte*)i_udtCopy + 129);
             *(int*)((byte*)i_ptrThis + 132) = *(int*)((byte*)i_udtCopy + 132);
             *((byte*)i_ptrThis + 136) = *((byte*)i_udtCopy + 136);
             *((byte*)i_ptrThis + 137) = *((byte*)i_udtCopy + 137);
-            ebs((clsDateTime*)((byte*)i_ptrThis + 120), (clsDateTime*)((byte*)i_udtCopy + 120));
+            AssignDateTime((clsDateTime*)((byte*)i_ptrThis + 120), (clsDateTime*)((byte*)i_udtCopy + 120));
         }
         return i_ptrThis;
     }
@@ -408,8 +408,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Elements are 140 bytes apart, and each goes through efu before the block is freed. +12, +16
-    /// and +20 are zeroed whether or not a block was held, so a second call does nothing.
+    /// Elements are 140 bytes apart, and each goes through DemolishScriptItem before the block is freed. +12,
+    /// +16 and +20 are zeroed whether or not a block was held, so a second call does nothing.
     /// </summary>
     internal static unsafe void DestroyScriptItems(std.vector_clsFMPScriptItem* i_ptrThis)
     {
@@ -422,7 +422,7 @@ internal partial class Module1
             {
                 do
                 {
-                    efu(ptrCurEl);
+                    DemolishScriptItem(ptrCurEl);
                     ptrCurEl = (clsFMPScriptItem*)((byte*)ptrCurEl + 140);
                 } while (ptrCurEl != ptrLast);
             }
@@ -436,7 +436,7 @@ internal partial class Module1
     internal static unsafe void InsertRange(std.vector_wstring* i_ptrThis, std.vector_wstring.const_iterator _Where, std.vector_wstring.iterator _First, std.vector_wstring.iterator _Last)
     {
         std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
-        ege(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
+        InsertForwardRange(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
     }
 
     internal static unsafe clsFMPScriptItem* CopyScriptItems(clsFMPScriptItem* _First, clsFMPScriptItem* _Last, clsFMPScriptItem* _Dest)
@@ -499,7 +499,7 @@ internal partial class Module1
         uint ptrRowVect = (uint)(*(int*)i_ptrThis);
         if (ptrRowVect != 0u)
         {
-            egk(ptrRowVect);
+            DeleteRowVect(ptrRowVect);
         }
     }
 
@@ -514,7 +514,7 @@ internal partial class Module1
         uint ptrRowVect = (uint)(*(int*)i_ptrThis);
         if (ptrRowVect != 0u)
         {
-            egk(ptrRowVect);
+            DeleteRowVect(ptrRowVect);
         }
     }
 
@@ -531,7 +531,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GreaterThanOrEqual(clsDateTime* i_dtThisDate, clsDateTime* i_dtCompare)
     {
-        return !(ebl(i_dtThisDate) < ebl(i_dtCompare));
+        return !(GetDateTimeSeconds(i_dtThisDate) < GetDateTimeSeconds(i_dtCompare));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -552,7 +552,7 @@ internal partial class Module1
 
     internal static unsafe void SetUTF8Text(clsUnicodeStr_UTF8* i_ptrThis, std.wstring* i_ustrNew)
     {
-        ezb((std.wstring*)((byte*)i_ptrThis + 468), i_ustrNew);
+        AssignWString((std.wstring*)((byte*)i_ptrThis + 468), i_ustrNew);
     }
 
     internal static unsafe void clsUnicodeStr_UCS2_OnUCS2Update(XTimer* i_udtTimer)
@@ -575,13 +575,13 @@ internal partial class Module1
     {
         if ((void*)g_ustrPluginVersionStr != (void*)i_ptrThis && g_ustrPluginVersionStr != null)
         {
-            ezb((std.wstring*)((byte*)i_ptrThis + 304), (std.wstring*)((byte*)g_ustrPluginVersionStr + 304));
-            ezb((std.wstring*)((byte*)i_ptrThis + 332), (std.wstring*)((byte*)g_ustrPluginVersionStr + 332));
-            ezb((std.wstring*)((byte*)i_ptrThis + 360), (std.wstring*)((byte*)g_ustrPluginVersionStr + 360));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 304), (std.wstring*)((byte*)g_ustrPluginVersionStr + 304));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 332), (std.wstring*)((byte*)g_ustrPluginVersionStr + 332));
+            AssignWString((std.wstring*)((byte*)i_ptrThis + 360), (std.wstring*)((byte*)g_ustrPluginVersionStr + 360));
             *(int*)((byte*)i_ptrThis + 388) = *(int*)((byte*)g_ustrPluginVersionStr + 388);
             *(int*)((byte*)i_ptrThis + 392) = *(int*)((byte*)g_ustrPluginVersionStr + 392);
-            ebs((clsDateTime*)((byte*)i_ptrThis + 396), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 396));
-            ebs((clsDateTime*)((byte*)i_ptrThis + 400), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 400));
+            AssignDateTime((clsDateTime*)((byte*)i_ptrThis + 396), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 396));
+            AssignDateTime((clsDateTime*)((byte*)i_ptrThis + 400), (clsDateTime*)((byte*)g_ustrPluginVersionStr + 400));
             *((byte*)i_ptrThis + 404) = *((byte*)g_ustrPluginVersionStr + 404);
         }
     }
@@ -591,7 +591,7 @@ internal partial class Module1
         uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 64));
         if (dlgHandle != 0u)
         {
-            evg(dlgHandle, 107);
+            UpdateWindowItem(dlgHandle, 107);
         }
     }
 
@@ -602,8 +602,8 @@ internal partial class Module1
     internal static unsafe void* DemolishXTimer(XTimer* i_ptrThis, uint i_dblDeleteFlag)
     {
         *((sbyte*)i_ptrThis + 12) = 0;
-        ewt(i_ptrThis);
-        ewt(i_ptrThis);
+        StopXTimer(i_ptrThis);
+        StopXTimer(i_ptrThis);
         int hTimer = *(int*)i_ptrThis;
         if (hTimer != 0)
         {
@@ -619,27 +619,27 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Items 113 and 112 go to evd both first and last, and 100 and 101 are skipped when byte +882
-    /// is nonzero. RefreshMacRomanDialogItems runs the same sequence through eve.
+    /// Items 113 and 112 go to InvalidateWindowItem both first and last, and 100 and 101 are skipped when
+    /// byte +882 is nonzero. RefreshMacRomanDialogItems runs the same sequence through RefreshWindowItem.
     /// </summary>
     internal static unsafe void UpdateMacRomanDialogItems(clsUnicodeStr_MacRoman* i_ptrThis)
     {
         uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 848));
         if (dlgHandle != 0u)
         {
-            evd(dlgHandle, 113);
-            evd(*(int*)((byte*)i_ptrThis + 848), 112);
+            InvalidateWindowItem(dlgHandle, 113);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 112);
             if (*((byte*)i_ptrThis + 882) == 0)
             {
-                evd(*(int*)((byte*)i_ptrThis + 848), 100);
-                evd(*(int*)((byte*)i_ptrThis + 848), 101);
+                InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 100);
+                InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 101);
             }
-            evd(*(int*)((byte*)i_ptrThis + 848), 103);
-            evd(*(int*)((byte*)i_ptrThis + 848), 104);
-            evd(*(int*)((byte*)i_ptrThis + 848), 105);
-            evd(*(int*)((byte*)i_ptrThis + 848), 106);
-            evd(*(int*)((byte*)i_ptrThis + 848), 113);
-            evd(*(int*)((byte*)i_ptrThis + 848), 112);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 103);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 104);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 105);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 106);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 113);
+            InvalidateWindowItem(*(int*)((byte*)i_ptrThis + 848), 112);
         }
     }
 
@@ -648,19 +648,19 @@ internal partial class Module1
         uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 848));
         if (dlgHandle != 0u)
         {
-            eve(dlgHandle, 113);
-            eve(*(int*)((byte*)i_ptrThis + 848), 112);
+            RefreshWindowItem(dlgHandle, 113);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 112);
             if (*((byte*)i_ptrThis + 882) == 0)
             {
-                eve(*(int*)((byte*)i_ptrThis + 848), 100);
-                eve(*(int*)((byte*)i_ptrThis + 848), 101);
+                RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 100);
+                RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 101);
             }
-            eve(*(int*)((byte*)i_ptrThis + 848), 103);
-            eve(*(int*)((byte*)i_ptrThis + 848), 104);
-            eve(*(int*)((byte*)i_ptrThis + 848), 105);
-            eve(*(int*)((byte*)i_ptrThis + 848), 106);
-            eve(*(int*)((byte*)i_ptrThis + 848), 113);
-            eve(*(int*)((byte*)i_ptrThis + 848), 112);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 103);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 104);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 105);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 106);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 113);
+            RefreshWindowItem(*(int*)((byte*)i_ptrThis + 848), 112);
         }
     }
 
@@ -673,20 +673,20 @@ internal partial class Module1
         *((sbyte*)i_ptrThis + 881) = 0;
         if (g_fudtFMProduct <= 2u)
         {
-            // As in DemolishUserMenuForm, eii runs first when +848 is zero, and the word is read
+            // As in DemolishUserMenuForm, MakeMacRomanWindow runs first when +848 is zero, and the word is read
             // again afterwards.
             if (*(int*)((byte*)i_ptrThis + 848) == 0)
             {
-                eii(i_ptrThis);
+                MakeMacRomanWindow(i_ptrThis);
             }
             uint dlgHandle = (uint)(*(int*)((byte*)i_ptrThis + 848));
             if (dlgHandle != 0u)
             {
-                eva(dlgHandle);
+                CloseDynamicWindow(dlgHandle);
                 clsDynamicWindow* ptrWindow = (clsDynamicWindow*)(*(int*)((byte*)i_ptrThis + 848));
                 if (ptrWindow != null)
                 {
-                    eus(ptrWindow);
+                    DemolishDynamicWindow(ptrWindow);
                     delete((void*)ptrWindow);
                 }
                 *(int*)((byte*)i_ptrThis + 848) = 0;
@@ -696,18 +696,18 @@ internal partial class Module1
 
     /// <summary>
     /// Once byte +468 is set, later data is added to +440, kept in the transcript and followed by
-    /// FlushPendingData. Before that, data for which fac returns true only sets the byte and stays
+    /// FlushPendingData. Before that, data for which IsStringEmpty returns true only sets the byte and stays
     /// out of the transcript. Other data leaves the transcript flag as the caller set it.
     /// </summary>
     internal static unsafe void OnMacRomanDataReceived(clsUnicodeStr_MacRoman* i_ptrThis, std.@string* i_strRemoteAddress, std.@string* i_strNewData, bool* io_bolIncludeInTranscript)
     {
         if (*((byte*)i_ptrThis + 468) != 0)
         {
-            ezy((std.@string*)((byte*)i_ptrThis + 440), i_strNewData);
+            AppendString((std.@string*)((byte*)i_ptrThis + 440), i_strNewData);
             *io_bolIncludeInTranscript = true;
             FlushPendingData((clsGenericProtocol*)i_ptrThis);
         }
-        else if (fac(i_strNewData))
+        else if (IsStringEmpty(i_strNewData))
         {
             *((byte*)i_ptrThis + 468) = 1;
             *io_bolIncludeInTranscript = false;
@@ -719,27 +719,27 @@ internal partial class Module1
         uint ptrBuffer = (uint)(*(int*)i_ptrThis);
         if (ptrBuffer != 0u)
         {
-            eyt(ptrBuffer);
+            DeleteArray(ptrBuffer);
         }
     }
 
     internal static unsafe void InitializeXFileSpecPaths(XFileSpec* i_ptrThis)
     {
-        ezr((std.wstring*)((byte*)i_ptrThis + 80));
-        ezr((std.wstring*)((byte*)i_ptrThis + 108));
-        ezr((std.wstring*)((byte*)i_ptrThis + 136));
-        ezr((std.wstring*)((byte*)i_ptrThis + 164));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 80));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 108));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 136));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 164));
     }
 
     internal static unsafe void InitializeXFileSpec(XFileSpec* i_ptrThis)
     {
-        dxv((std.vector_wstring*)i_ptrThis);
-        ezr((std.wstring*)((byte*)i_ptrThis + 24));
-        ezr((std.wstring*)((byte*)i_ptrThis + 52));
-        ezr((std.wstring*)((byte*)i_ptrThis + 80));
-        ezr((std.wstring*)((byte*)i_ptrThis + 108));
-        ezr((std.wstring*)((byte*)i_ptrThis + 136));
-        ezr((std.wstring*)((byte*)i_ptrThis + 164));
+        ReleaseWStringVector((std.vector_wstring*)i_ptrThis);
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 24));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 52));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 80));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 108));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 136));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 164));
     }
 
     /// <summary>
@@ -758,16 +758,17 @@ internal partial class Module1
             case enumPathStyle.PathStyle_FileMaker:
             case enumPathStyle.PathStyle_Posix:
             case enumPathStyle.PathStyle_URL:
-                // ezc is tested first, so the last character is read only when ezc returns false.
-                if (ezc(io_ustrPath) || *(ushort*)ezi(io_ustrPath, ezj(io_ustrPath) - 1u) != '/')
+                // IsWStringEmpty is tested first, so the last character is read only when IsWStringEmpty
+                // returns false.
+                if (IsWStringEmpty(io_ustrPath) || *(ushort*)GetWStringCharAt(io_ustrPath, GetWStringLength(io_ustrPath) - 1u) != '/')
                 {
-                    ezq(io_ustrPath, '/');
+                    AppendWStringChar(io_ustrPath, '/');
                 }
                 break;
             case enumPathStyle.PathStyle_Windows:
-                if (ezc(io_ustrPath) || *(ushort*)ezi(io_ustrPath, ezj(io_ustrPath) - 1u) != '\\')
+                if (IsWStringEmpty(io_ustrPath) || *(ushort*)GetWStringCharAt(io_ustrPath, GetWStringLength(io_ustrPath) - 1u) != '\\')
                 {
-                    ezq(io_ustrPath, '\\');
+                    AppendWStringChar(io_ustrPath, '\\');
                 }
                 break;
         }
@@ -819,13 +820,13 @@ internal partial class Module1
                     int lngPending = *(int*)((byte*)i_ptrThis + 340);
                     if (lngPending != 0)
                     {
-                        emd(i_ptrThis, hFile, lngPending);
+                        WriteFileStreamBuffer(i_ptrThis, hFile, lngPending);
                         *(int*)((byte*)i_ptrThis + 340) = 0;
                     }
                 }
                 else if (intMode == 2 && *((byte*)i_ptrThis + 329) != 0)
                 {
-                    emd(i_ptrThis, hFile, *(int*)((byte*)i_ptrThis + 344));
+                    WriteFileStreamBuffer(i_ptrThis, hFile, *(int*)((byte*)i_ptrThis + 344));
                     *((sbyte*)i_ptrThis + 329) = 0;
                 }
             }
@@ -869,9 +870,9 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SeekStream(XStream* i_ptrThis, long i_intPos, int i_intDir)
     {
-        // The fields at +24 and +52 go through ezr on every call, whatever the direction.
-        ezr((std.wstring*)((byte*)i_ptrThis + 24));
-        ezr((std.wstring*)((byte*)i_ptrThis + 52));
+        // The fields at +24 and +52 go through ReleaseWString on every call, whatever the direction.
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 24));
+        ReleaseWString((std.wstring*)((byte*)i_ptrThis + 52));
         long lngLength;
         long lngNewPos;
         // Direction 0 counts from the start, 1 from the end and 2 from the current position, and
@@ -968,18 +969,18 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The text at +88 reaches ens only when byte +304 is set and fac returns false. Byte +312 is 1
-    /// only while ens runs.
+    /// The text at +88 reaches SendProtocolData only when byte +304 is set and IsStringEmpty returns false.
+    /// Byte +312 is 1 only while SendProtocolData runs.
     /// </summary>
     internal static unsafe void FlushPendingData(clsGenericProtocol* i_ptrThis)
     {
         if (*((byte*)i_ptrThis + 304) != 0)
         {
             std.@string* ptrPending = (std.@string*)((byte*)i_ptrThis + 88);
-            if (!fac(ptrPending))
+            if (!IsStringEmpty(ptrPending))
             {
                 *((sbyte*)i_ptrThis + 312) = 1;
-                ens(i_ptrThis, ptrPending, false, true, false);
+                SendProtocolData(i_ptrThis, ptrPending, false, true, false);
                 *((sbyte*)i_ptrThis + 312) = 0;
             }
         }
@@ -997,25 +998,25 @@ internal partial class Module1
             int ptrRightLast = *(int*)((byte*)_Right + 16);
             int ptrRightFirst = *(int*)((byte*)_Right + 12);
             int lngNewSize = (ptrRightLast - ptrRightFirst) / 28;
-            // An empty source goes to dxs instead of to any copy path.
+            // An empty source goes to ClearStringVector instead of to any copy path.
             if (lngNewSize == 0)
             {
-                dxs(i_ptrThis);
+                ClearStringVector(i_ptrThis);
             }
             else
             {
                 int ptrMyLast = *(int*)((byte*)i_ptrThis + 16);
                 int ptrMyFirst = *(int*)((byte*)i_ptrThis + 12);
                 int lngOldSize = (ptrMyLast - ptrMyFirst) / 28;
-                // Same or smaller size: dzp overwrites the first lngNewSize elements, eyr runs on
-                // each surplus element, and last moves to first + lngNewSize * 28.
+                // Same or smaller size: CopyStrings overwrites the first lngNewSize elements, ReleaseString
+                // runs on each surplus element, and last moves to first + lngNewSize * 28.
                 if ((uint)lngNewSize <= (uint)lngOldSize)
                 {
-                    std.@string* ptrNewLast = (std.@string*)dzp(ptrRightFirst, ptrRightLast, ptrMyFirst);
+                    std.@string* ptrNewLast = (std.@string*)CopyStrings(ptrRightFirst, ptrRightLast, ptrMyFirst);
                     std.@string* ptrOldLast = (std.@string*)(*(int*)((byte*)i_ptrThis + 16));
                     for (std.@string* ptrItem = ptrNewLast; ptrItem != ptrOldLast; ptrItem = (std.@string*)((byte*)ptrItem + 28))
                     {
-                        eyr(ptrItem);
+                        ReleaseString(ptrItem);
                     }
                     *(int*)((byte*)i_ptrThis + 16) = (*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28 * 28 + *(int*)((byte*)i_ptrThis + 12);
                 }
@@ -1030,33 +1031,33 @@ internal partial class Module1
                     {
                         lngCapacity = (*(int*)((byte*)i_ptrThis + 20) - ptrMyFirst) / 28;
                     }
-                    // Example: 2 elements held, room for 4, source holds 3. The first 2 are
-                    // overwritten in place and eox adds the third after them, with no new block.
+                    // Example: 2 elements held, room for 4, source holds 3. The first 2 are overwritten in
+                    // place and UninitializedCopyStrings adds the third after them, with no new block.
                     if ((uint)lngNewSize <= (uint)lngCapacity)
                     {
                         int ptrSourceFirst = *(int*)((byte*)_Right + 12);
                         std.@string* ptrSourceMid = (std.@string*)(lngOldSize * 28 + ptrSourceFirst);
-                        dzp(ptrSourceFirst, (int)ptrSourceMid, ptrMyFirst);
-                        *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, (int)ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
+                        CopyStrings(ptrSourceFirst, (int)ptrSourceMid, ptrMyFirst);
+                        *(int*)((byte*)i_ptrThis + 16) = (int)UninitializedCopyStrings(i_ptrThis, (int)ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
                     }
                     else
                     {
-                        // Too little capacity: every held element goes through eyr and the block
-                        // is freed before dyn is asked for lngCount elements. The copy happens
-                        // only if dyn returns true.
+                        // Too little capacity: every held element goes through ReleaseString and the block is
+                        // freed before AllocateStringVector is asked for lngCount elements. The copy happens
+                        // only if AllocateStringVector returns true.
                         if (ptrMyFirst != 0)
                         {
                             std.@string* ptrEnd = (std.@string*)ptrMyLast;
                             for (std.@string* ptrItem = (std.@string*)ptrMyFirst; ptrItem != ptrEnd; ptrItem = (std.@string*)((byte*)ptrItem + 28))
                             {
-                                eyr(ptrItem);
+                                ReleaseString(ptrItem);
                             }
                             delete((void*)(*(int*)((byte*)i_ptrThis + 12)));
                         }
                         uint lngCount = (uint)((*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28);
-                        if (dyn(i_ptrThis, lngCount))
+                        if (AllocateStringVector(i_ptrThis, lngCount))
                         {
-                            *(int*)((byte*)i_ptrThis + 16) = (int)eox(i_ptrThis, *(int*)((byte*)_Right + 12), *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 12));
+                            *(int*)((byte*)i_ptrThis + 16) = (int)UninitializedCopyStrings(i_ptrThis, *(int*)((byte*)_Right + 12), *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 12));
                         }
                     }
                 }

@@ -32,7 +32,7 @@ internal partial class Module1
         return GetWindowForm(i_ptrWindow).Controls[i_intItem.ToString()];
     }
 
-    internal static unsafe void eeo(clsLADialog* i_ptrThis)
+    internal static unsafe void MakeLADialogWindow(clsLADialog* i_ptrThis)
     {
         if (*(int*)((byte*)i_ptrThis + 56) == 0)
         {
@@ -40,7 +40,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void eii(clsUnicodeStr_MacRoman* i_ptrThis)
+    internal static unsafe void MakeMacRomanWindow(clsUnicodeStr_MacRoman* i_ptrThis)
     {
         if (*(int*)((byte*)i_ptrThis + 848) == 0)
         {
@@ -48,12 +48,12 @@ internal partial class Module1
         }
     }
 
-    internal static void eva(uint i_ptrWindow)
+    internal static void CloseDynamicWindow(uint i_ptrWindow)
     {
         GetWindowForm(i_ptrWindow).Close();
     }
 
-    internal static unsafe void eus(clsDynamicWindow* i_ptrThis)
+    internal static unsafe void DemolishDynamicWindow(clsDynamicWindow* i_ptrThis)
     {
         GCHandle handle = GCHandle.FromIntPtr((IntPtr)(*(int*)i_ptrThis));
         Form objForm = (Form)handle.Target;
@@ -65,17 +65,17 @@ internal partial class Module1
         *(int*)i_ptrThis = 0;
     }
 
-    internal static void evd(long i_ptrWindow, int i_intItem)
+    internal static void InvalidateWindowItem(long i_ptrWindow, int i_intItem)
     {
         GetWindowItem(i_ptrWindow, i_intItem).Invalidate();
     }
 
-    internal static void eve(long i_ptrWindow, int i_intItem)
+    internal static void RefreshWindowItem(long i_ptrWindow, int i_intItem)
     {
         GetWindowItem(i_ptrWindow, i_intItem).Refresh();
     }
 
-    internal static void evg(uint i_ptrWindow, int i_intItem)
+    internal static void UpdateWindowItem(uint i_ptrWindow, int i_intItem)
     {
         GetWindowItem(i_ptrWindow, i_intItem).Update();
     }

@@ -1,6 +1,6 @@
 // Stand-in for the C runtime that the plug-in links against: the heap (operator new and delete),
-// wcstol, wcstod and the invalid-parameter handler. Blocks lie below 2 GB because the code keeps
-// addresses in 32-bit words.
+// wcstol, wcstod and the invalid-parameter handler; strlen is libc's own. Blocks lie below 2 GB
+// because the code keeps addresses in 32-bit words.
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -12,6 +12,9 @@ internal partial class Module1
 
     [DllImport("libc")]
     private static extern int munmap(IntPtr addr, UIntPtr length);
+
+    [DllImport("libc")]
+    internal static extern unsafe uint strlen(sbyte* i_cptrText);
 
     private const int PROT_READ_WRITE = 3;
     private const int MAP_PRIVATE_ANONYMOUS = 0x22;

@@ -12,7 +12,7 @@ internal partial class Module1
     /// <summary>
     /// The host's release of a row vector: the block goes back to the heap.
     /// </summary>
-    internal static unsafe void egk(uint i_ptrRowVect)
+    internal static unsafe void DeleteRowVect(uint i_ptrRowVect)
     {
         delete((void*)i_ptrRowVect);
     }

@@ -115,79 +115,69 @@ internal partial class Module1
         StrPut(i_ptrDest, i_intWidth, 0, StrText(i_ptrSource, i_intWidth), *(uint*)(i_ptrSource + 20));
     }
 
-    internal static unsafe void ezr(std.wstring* i_ptrThis)
+    internal static unsafe void ReleaseWString(std.wstring* i_ptrThis)
     {
         StrFree((byte*)i_ptrThis, 2);
     }
 
-    internal static unsafe void ezb(std.wstring* i_ptrThis, std.wstring* i_ustrRight)
+    internal static unsafe void AssignWString(std.wstring* i_ptrThis, std.wstring* i_ustrRight)
     {
         if (i_ptrThis != i_ustrRight)
         {
-            StrPut((byte*)i_ptrThis, 2, 0, StrText((byte*)i_ustrRight, 2), ezj(i_ustrRight));
+            StrPut((byte*)i_ptrThis, 2, 0, StrText((byte*)i_ustrRight, 2), GetWStringLength(i_ustrRight));
         }
     }
 
-    internal static unsafe char* ezs(std.wstring* i_ptrThis)
+    internal static unsafe char* GetWStringText(std.wstring* i_ptrThis)
     {
         return (char*)StrText((byte*)i_ptrThis, 2);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ezc(std.wstring* i_ptrThis)
+    internal static unsafe bool IsWStringEmpty(std.wstring* i_ptrThis)
     {
-        return ezj(i_ptrThis) == 0u;
+        return GetWStringLength(i_ptrThis) == 0u;
     }
 
-    internal static unsafe uint ezj(std.wstring* i_ptrThis)
-    {
-        return *(uint*)((byte*)i_ptrThis + 20);
-    }
-
-    internal static unsafe char* ezi(std.wstring* i_ptrThis, uint _Off)
-    {
-        return ezs(i_ptrThis) + _Off;
-    }
-
-    internal static unsafe void ezq(std.wstring* i_ptrThis, char _Ch)
-    {
-        StrPut((byte*)i_ptrThis, 2, ezj(i_ptrThis), (byte*)&_Ch, 1);
-    }
-
-    internal static unsafe uint fab(std.@string* i_ptrThis)
+    internal static unsafe uint GetWStringLength(std.wstring* i_ptrThis)
     {
         return *(uint*)((byte*)i_ptrThis + 20);
     }
 
-    internal static unsafe sbyte* faa(std.@string* i_ptrThis)
+    internal static unsafe char* GetWStringCharAt(std.wstring* i_ptrThis, uint _Off)
+    {
+        return GetWStringText(i_ptrThis) + _Off;
+    }
+
+    internal static unsafe void AppendWStringChar(std.wstring* i_ptrThis, char _Ch)
+    {
+        StrPut((byte*)i_ptrThis, 2, GetWStringLength(i_ptrThis), (byte*)&_Ch, 1);
+    }
+
+    internal static unsafe uint GetStringLength(std.@string* i_ptrThis)
+    {
+        return *(uint*)((byte*)i_ptrThis + 20);
+    }
+
+    internal static unsafe sbyte* GetStringText(std.@string* i_ptrThis)
     {
         return (sbyte*)StrText((byte*)i_ptrThis, 1);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool fac(std.@string* i_ptrThis)
+    internal static unsafe bool IsStringEmpty(std.@string* i_ptrThis)
     {
-        return fab(i_ptrThis) == 0u;
+        return GetStringLength(i_ptrThis) == 0u;
     }
 
-    internal static unsafe void ezy(std.@string* i_ptrThis, std.@string* i_strRight)
+    internal static unsafe void AppendString(std.@string* i_ptrThis, std.@string* i_strRight)
     {
-        StrPut((byte*)i_ptrThis, 1, fab(i_ptrThis), (byte*)faa(i_strRight), fab(i_strRight));
+        StrPut((byte*)i_ptrThis, 1, GetStringLength(i_ptrThis), (byte*)GetStringText(i_strRight), GetStringLength(i_strRight));
     }
 
-    internal static unsafe void eyr(std.@string* i_ptrThis)
+    internal static unsafe void ReleaseString(std.@string* i_ptrThis)
     {
         StrFree((byte*)i_ptrThis, 1);
-    }
-
-    internal static unsafe uint ezv(sbyte* i_cptrText)
-    {
-        uint lngLength = 0;
-        while (i_cptrText[lngLength] != 0)
-        {
-            lngLength++;
-        }
-        return lngLength;
     }
 
     /// <summary>
@@ -243,7 +233,7 @@ internal partial class Module1
 
     private static unsafe void CopyVariable(byte* i_ptrDest, byte* i_ptrSource)
     {
-        dqo((clsSingleVar*)i_ptrDest, (clsSingleVar*)i_ptrSource);
+        CopyConstructSingleVar((clsSingleVar*)i_ptrDest, (clsSingleVar*)i_ptrSource);
     }
 
     private static unsafe int IteratorElement(void* i_ptrIter)
@@ -251,39 +241,39 @@ internal partial class Module1
         return *(int*)((byte*)i_ptrIter + 4);
     }
 
-    internal static unsafe void dxv(std.vector_wstring* i_ptrThis)
+    internal static unsafe void ReleaseWStringVector(std.vector_wstring* i_ptrThis)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)STRING_SIZE)
         {
-            ezr((std.wstring*)ptrItem);
+            ReleaseWString((std.wstring*)ptrItem);
         }
         delete((void*)*(int*)(ptrVect + 12));
         ZeroBytes(ptrVect + 12, 12);
     }
 
-    internal static unsafe void exr(std.vector_wstring* i_ptrThis, std.wstring* _Val)
+    internal static unsafe void PushBackWString(std.vector_wstring* i_ptrThis, std.wstring* _Val)
     {
         VecInsert((byte*)i_ptrThis, *(int*)((byte*)i_ptrThis + 16), (int)_Val, (int)_Val + (int)STRING_SIZE, STRING_SIZE, CopyWideString);
     }
 
-    internal static unsafe void ege(std.vector_wstring* i_ptrThis, std.vector_wstring.const_iterator _Where, std.vector_wstring.iterator _First, std.vector_wstring.iterator _Last, std.forward_iterator_tag _Tag)
+    internal static unsafe void InsertForwardRange(std.vector_wstring* i_ptrThis, std.vector_wstring.const_iterator _Where, std.vector_wstring.iterator _First, std.vector_wstring.iterator _Last, std.forward_iterator_tag _Tag)
     {
         VecInsert((byte*)i_ptrThis, IteratorElement(&_Where), IteratorElement(&_First), IteratorElement(&_Last), STRING_SIZE, CopyWideString);
     }
 
-    internal static unsafe void dxs(std.vector_string* i_ptrThis)
+    internal static unsafe void ClearStringVector(std.vector_string* i_ptrThis)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)STRING_SIZE)
         {
-            eyr((std.@string*)ptrItem);
+            ReleaseString((std.@string*)ptrItem);
         }
         *(int*)(ptrVect + 16) = *(int*)(ptrVect + 12);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dyn(std.vector_string* i_ptrThis, uint _Count)
+    internal static unsafe bool AllocateStringVector(std.vector_string* i_ptrThis, uint _Count)
     {
         if (_Count == 0u)
         {
@@ -296,7 +286,7 @@ internal partial class Module1
         return true;
     }
 
-    internal static unsafe int eox(std.vector_string* i_ptrThis, int _First, int _Last, int _Dest)
+    internal static unsafe int UninitializedCopyStrings(std.vector_string* i_ptrThis, int _First, int _Last, int _Dest)
     {
         for (; _First != _Last; _First += (int)STRING_SIZE, _Dest += (int)STRING_SIZE)
         {
@@ -305,19 +295,19 @@ internal partial class Module1
         return _Dest;
     }
 
-    internal static unsafe int dzp(int _First, int _Last, int _Dest)
+    internal static unsafe int CopyStrings(int _First, int _Last, int _Dest)
     {
         for (; _First != _Last; _First += (int)STRING_SIZE, _Dest += (int)STRING_SIZE)
         {
             if (_First != _Dest)
             {
-                StrPut((byte*)_Dest, 1, 0, (byte*)faa((std.@string*)_First), fab((std.@string*)_First));
+                StrPut((byte*)_Dest, 1, 0, (byte*)GetStringText((std.@string*)_First), GetStringLength((std.@string*)_First));
             }
         }
         return _Dest;
     }
 
-    internal static unsafe void dsc(std.vector_clsSingleVar* i_ptrThis)
+    internal static unsafe void ReleaseSingleVarVector(std.vector_clsSingleVar* i_ptrThis)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         for (int ptrItem = *(int*)(ptrVect + 12); ptrItem != *(int*)(ptrVect + 16); ptrItem += (int)VARIABLE_SIZE)
@@ -328,13 +318,13 @@ internal partial class Module1
         ZeroBytes(ptrVect, 28);
     }
 
-    internal static unsafe void eek(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.const_iterator _Where, std.vector_clsSingleVar.const_iterator _First, std.vector_clsSingleVar.const_iterator _Last, std.forward_iterator_tag _Tag)
+    internal static unsafe void InsertForwardRange(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.const_iterator _Where, std.vector_clsSingleVar.const_iterator _First, std.vector_clsSingleVar.const_iterator _Last, std.forward_iterator_tag _Tag)
     {
         uint lngCount = VecInsert((byte*)i_ptrThis, IteratorElement(&_Where), IteratorElement(&_First), IteratorElement(&_Last), VARIABLE_SIZE, CopyVariable);
         *(int*)((byte*)i_ptrThis + 24) += (int)lngCount;
     }
 
-    internal static unsafe void edw(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.iterator* __result, std.vector_clsSingleVar.const_iterator _Where)
+    internal static unsafe void EraseSingleVar(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.iterator* __result, std.vector_clsSingleVar.const_iterator _Where)
     {
         byte* ptrVect = (byte*)i_ptrThis;
         byte* ptrItem = (byte*)IteratorElement(&_Where);

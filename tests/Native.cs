@@ -20,14 +20,14 @@ internal static unsafe class Native
         std.wstring* ustrResult = New<std.wstring>();
         foreach (char chrNext in i_strText)
         {
-            Module1.ezq(ustrResult, chrNext);
+            Module1.AppendWStringChar(ustrResult, chrNext);
         }
         return ustrResult;
     }
 
     internal static string Text(std.wstring* i_ustrThis)
     {
-        return new string(Module1.ezs(i_ustrThis));
+        return new string(Module1.GetWStringText(i_ustrThis));
     }
 
     internal static string Text(void* i_ptrObject, int i_intOffset)
@@ -55,7 +55,7 @@ internal static unsafe class Native
 
     internal static string Text(std.@string* i_strThis)
     {
-        return new string(Module1.faa(i_strThis), 0, (int)Module1.fab(i_strThis));
+        return new string(Module1.GetStringText(i_strThis), 0, (int)Module1.GetStringLength(i_strThis));
     }
 
     /// <summary>

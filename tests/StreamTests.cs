@@ -21,7 +21,7 @@ public unsafe class StreamTests
     {
         XStream* ptrStream = New<XStream>();
         *(long*)((byte*)ptrStream + 8) = 100;
-        Module1.ezb((std.wstring*)((byte*)ptrStream + 24), Wide("cached name"));
+        Module1.AssignWString((std.wstring*)((byte*)ptrStream + 24), Wide("cached name"));
         Assert.Equal(new long[] { 40, 100, 70, 70, 0, 100, 0, 30, 50 }, new[] {
             SeekTo(ptrStream, 0, 40, 0), SeekTo(ptrStream, 0, 140, 0),
             SeekTo(ptrStream, 0, 30, 1), SeekTo(ptrStream, 0, -30, 1), SeekTo(ptrStream, 0, 100, 1),
@@ -88,7 +88,7 @@ public unsafe class StreamTests
                 Assert.False(*bolInTranscript);
 
                 std.@string* strPending = (std.@string*)((byte*)ptrProtocol + 88);
-                Module1.ezy(strPending, Narrow("pending text"));
+                Module1.AppendString(strPending, Narrow("pending text"));
                 Module1.OnMacRomanDataReceived(ptrProtocol, Narrow("peer"), Narrow("more "), bolInTranscript);
                 Module1.OnMacRomanDataReceived(ptrProtocol, Narrow("peer"), Narrow("data"), bolInTranscript);
                 Module1.FlushPendingData((clsGenericProtocol*)ptrProtocol);

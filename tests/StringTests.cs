@@ -8,10 +8,10 @@ public unsafe class StringTests
     private static XFileSpec* MakeFileSpec()
     {
         XFileSpec* ptrSpec = New<XFileSpec>();
-        Module1.exr((std.vector_wstring*)ptrSpec, Wide("volume"));
+        Module1.PushBackWString((std.vector_wstring*)ptrSpec, Wide("volume"));
         for (int intOffset = 24; intOffset <= 164; intOffset += 28)
         {
-            Module1.ezb((std.wstring*)((byte*)ptrSpec + intOffset), Wide("path number " + intOffset));
+            Module1.AssignWString((std.wstring*)((byte*)ptrSpec + intOffset), Wide("path number " + intOffset));
         }
         return ptrSpec;
     }
@@ -64,15 +64,15 @@ public unsafe class StringTests
         std.@string* strRight = Narrow("a longer right-hand side");
         StrCatExpr* ptrFirst = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrFirst, New<StrCatSeed>(), strRight);
-        Assert.Equal(new[] { 0, 0, 2, 24, (int)Module1.faa(strRight) }, Words(ptrFirst));
+        Assert.Equal(new[] { 0, 0, 2, 24, (int)Module1.GetStringText(strRight) }, Words(ptrFirst));
         StrCatExpr* ptrChar = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrChar, ptrFirst, (sbyte)'x');
         Assert.Equal(new[] { 3, (int)ptrFirst, 1, 'x', 0 }, Words(ptrChar));
         std.@string* strAbc = Narrow("abc");
         StrCatExpr* ptrString = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrString, ptrChar, strAbc);
-        Assert.Equal(new[] { 3, (int)ptrChar, 2, 3, (int)Module1.faa(strAbc) }, Words(ptrString));
-        sbyte* cptrText = Module1.faa(Narrow("four"));
+        Assert.Equal(new[] { 3, (int)ptrChar, 2, 3, (int)Module1.GetStringText(strAbc) }, Words(ptrString));
+        sbyte* cptrText = Module1.GetStringText(Narrow("four"));
         StrCatExpr* ptrText = New<StrCatExpr>();
         Module1.CategorizedBinaryOp(ptrText, ptrString, cptrText);
         Assert.Equal(new[] { 3, (int)ptrString, 2, 4, (int)cptrText }, Words(ptrText));
@@ -83,7 +83,7 @@ public unsafe class StringTests
         std.vector_wstring* ptrVector = New<std.vector_wstring>();
         foreach (string strText in i_arrTexts)
         {
-            Module1.exr(ptrVector, Wide(strText));
+            Module1.PushBackWString(ptrVector, Wide(strText));
         }
         return ptrVector;
     }
@@ -108,7 +108,7 @@ public unsafe class StringTests
         Assert.Equal("first;a string longer than the inline room;b;last;", Join(ptrVector, true));
         Assert.Equal("last", Text(Module1.ElementAt(ptrVector, 3)));
         Assert.Throws<InvalidOperationException>(() => Module1.ElementAt(ptrVector, 4));
-        Module1.dxv(ptrSource);
+        Module1.ReleaseWStringVector(ptrSource);
         Assert.Equal("a string longer than the inline room", Text(Module1.ElementAt(ptrVector, 1)));
     }
 
@@ -117,11 +117,11 @@ public unsafe class StringTests
         std.vector_string* ptrVector = New<std.vector_string>();
         if (i_intCapacity > 0)
         {
-            Module1.dyn(ptrVector, (uint)i_intCapacity);
+            Module1.AllocateStringVector(ptrVector, (uint)i_intCapacity);
             foreach (string strText in i_arrTexts)
             {
                 int ptrText = (int)Narrow(strText);
-                *(int*)((byte*)ptrVector + 16) = Module1.eox(ptrVector, ptrText, ptrText + 28, *(int*)((byte*)ptrVector + 16));
+                *(int*)((byte*)ptrVector + 16) = Module1.UninitializedCopyStrings(ptrVector, ptrText, ptrText + 28, *(int*)((byte*)ptrVector + 16));
             }
         }
         return ptrVector;
@@ -177,9 +177,9 @@ public unsafe class StringTests
         Assert.Equal("héllo", Text(ptrText, 468));
 
         clsUnicodeStr_Base* ptrVersion = New<clsUnicodeStr_Base>();
-        Module1.ezb((std.wstring*)((byte*)ptrVersion + 304), Wide("Plug-in"));
-        Module1.ezb((std.wstring*)((byte*)ptrVersion + 332), Wide("1.2"));
-        Module1.ezb((std.wstring*)((byte*)ptrVersion + 360), Wide("build"));
+        Module1.AssignWString((std.wstring*)((byte*)ptrVersion + 304), Wide("Plug-in"));
+        Module1.AssignWString((std.wstring*)((byte*)ptrVersion + 332), Wide("1.2"));
+        Module1.AssignWString((std.wstring*)((byte*)ptrVersion + 360), Wide("build"));
         int[] arrWords = { 5, 7, 1000, 2000 };
         for (int i = 0; i < 4; i++)
         {

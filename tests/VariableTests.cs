@@ -9,7 +9,7 @@ public unsafe class VariableTests
     {
         clsSingleVar* varResult = New<clsSingleVar>();
         *(int*)varResult = i_intTag;
-        Module1.ezb((std.wstring*)((byte*)varResult + 60), Wide(i_strText));
+        Module1.AssignWString((std.wstring*)((byte*)varResult + 60), Wide(i_strText));
         return varResult;
     }
 
@@ -32,7 +32,7 @@ public unsafe class VariableTests
     public void EachTagConvertsToLongAndDouble()
     {
         clsSingleVar* varValue = TextVar(1, "text");
-        Module1.ezb(Module1.GetRefToUString(varValue), Wide("the name"));
+        Module1.AssignWString(Module1.GetRefToUString(varValue), Wide("the name"));
         Module1.InitializeMVLng(varValue, 7);
         Assert.Equal(new[] { 2.0, 7, 7 }, new[] { *(int*)varValue, Module1.MVToLng(varValue), Module1.MVToDbl(varValue) });
         Assert.Equal("", Text(varValue, 60));
@@ -81,7 +81,7 @@ public unsafe class VariableTests
         Assert.Equal("a text past the inline room", Text((std.wstring*)(*(int*)((byte*)ptrFirst + 160 + 132 + 12))));
 
         std.vector_clsSingleVar.iterator* iterNext = New<std.vector_clsSingleVar.iterator>();
-        Module1.dVectAssignCopy(mvarList, iterNext, Iterator<std.vector_clsSingleVar.iterator>(mvarList, ptrFirst));
+        Module1.EraseMultiVarValue(mvarList, iterNext, Iterator<std.vector_clsSingleVar.iterator>(mvarList, ptrFirst));
         Assert.Equal(new[] { (int)mvarList, ptrFirst }, new[] { *(int*)iterNext, *((int*)iterNext + 1) });
         Assert.Equal(2, *(int*)((byte*)mvarList + 24));
         Assert.Equal(6, *(int*)ptrFirst);
@@ -151,7 +151,7 @@ public unsafe class VariableTests
         }
         foreach (int intOffset in new[] { 8, 36, 64, 92 })
         {
-            Module1.ezb((std.wstring*)((byte*)i_ptrItem + intOffset), Wide("script item text " + (i_intSeed + intOffset)));
+            Module1.AssignWString((std.wstring*)((byte*)i_ptrItem + intOffset), Wide("script item text " + (i_intSeed + intOffset)));
         }
     }
 

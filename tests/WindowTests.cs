@@ -27,7 +27,7 @@ public unsafe class WindowTests
     {
         clsUnicodeStr_MacRoman* ptrDialog = New<clsUnicodeStr_MacRoman>();
         Module1.UpdateMacRomanDialogItems(ptrDialog);
-        Module1.eii(ptrDialog);
+        Module1.MakeMacRomanWindow(ptrDialog);
         List<string> lstReached = WatchItems(FormOf(*(int*)((byte*)ptrDialog + 848)));
         Module1.UpdateMacRomanDialogItems(ptrDialog);
         Assert.Equal("113 112 100 101 103 104 105 106 113 112", string.Join(" ", lstReached));
@@ -66,7 +66,7 @@ public unsafe class WindowTests
         foreach (int intVersionWord in new[] { 5, 0 })
         {
             *(int*)((byte*)Module1.g_ustrPluginVersionStr + 388) = intVersionWord;
-            Module1.eeo(ptrDialog);
+            Module1.MakeLADialogWindow(ptrDialog);
             int ptrWindow = *(int*)((byte*)ptrDialog + 56);
             Form objForm = FormOf(ptrWindow);
             bool bolClosed = false;
@@ -106,6 +106,6 @@ public unsafe class WindowTests
         Assert.Equal(0, intPainted);
         Module1.clsUnicodeStr_UCS2_OnUCS2Update(ptrTimer);
         Assert.Equal(1, intPainted);
-        Module1.eus(ptrWindow);
+        Module1.DemolishDynamicWindow(ptrWindow);
     }
 }
