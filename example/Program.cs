@@ -1,7 +1,7 @@
 using System;
 using Boomer;
 
-// Runs a few of Module1's jobs on native objects made with @new and prints what they return.
+// Runs a few of Module1's helpers on native objects made with @new and prints what they return.
 // Usage: mono Example.exe [number text] [Windows path]
 internal static class Program
 {

@@ -21,9 +21,9 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe gcroot_ValueType* AssignHandleTarget(gcroot_ValueType* i_ptrThis, ValueType i_objTarget)
     {
-        nint ptrthis = new IntPtr(*(Int32*)i_ptrThis);
-        GCHandle ptrthis2 = (GCHandle)ptrthis;
-        ptrthis2.Target = i_objTarget;
+        IntPtr handlePtr = new IntPtr(*(int*)i_ptrThis);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Target = i_objTarget;
         return i_ptrThis;
     }
 
@@ -34,7 +34,7 @@ internal partial class Module1
     internal static unsafe void TurnOffDebug()
     {
         g_intDebugLevel = 0;
-        if (m_udtDebugLock != null)
+        if (m_udtDebugLock != 0)
         {
             CloseHandle(m_udtDebugLock);
             m_udtDebugLock = 0;
@@ -45,14 +45,14 @@ internal partial class Module1
     /// InitializeXFileSpec releases every member whatever the flag holds. Bit 0 decides whether the
     /// memory is also freed, and the same pointer is returned either way.
     /// </summary>
-    internal static unsafe void* DemolishXFileSpec(XFileSpec* i_ptrThis, UInt32 i_dblDeleteFlag)
+    internal static unsafe void* DemolishXFileSpec(XFileSpec* i_ptrThis, UInt32 i_lngDeleteFlag)
     {
         InitializeXFileSpec(i_ptrThis);
-        if ((i_dblDeleteFlag & 0x1) != 0u)
+        if ((i_lngDeleteFlag & 0x1) != 0u)
         {
-            delete((void*)i_ptrThis);
+            delete(i_ptrThis);
         }
-        return (void*)i_ptrThis;
+        return i_ptrThis;
     }
 
     /// <summary>
@@ -154,11 +154,11 @@ internal partial class Module1
         ReleaseWString((std.wstring*)((byte*)i_theVar + 60));
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
-        clsSingleVar* ptrMvVarValue = (clsSingleVar*)((byte*)i_theVar + 104);
+        clsMultiVar* ptrMvVarValue = (clsMultiVar*)((byte*)i_theVar + 104);
         ReleaseSingleVarVector((std.vector_clsSingleVar*)ptrMvVarValue);
         ReleaseWStringVector((std.vector_wstring*)((byte*)i_theVar + 132));
         *(int*)i_theVar = 5;
-        AssignMultiVar((clsMultiVar*)ptrMvVarValue, i_mvarValue);
+        AssignMultiVar(ptrMvVarValue, i_mvarValue);
     }
 
     internal static unsafe void InitializeMVUStr(clsSingleVar* i_theVar, std.wstring* i_ustrValue)
@@ -168,10 +168,10 @@ internal partial class Module1
         *(int*)((byte*)i_theVar + 88) = 0;
         *(double*)((byte*)i_theVar + 96) = 0.0;
         ReleaseSingleVarVector((std.vector_clsSingleVar*)((byte*)i_theVar + 104));
-        clsSingleVar* ptrCollValue = (clsSingleVar*)((byte*)i_theVar + 132);
-        ReleaseWStringVector((std.vector_wstring*)ptrCollValue);
+        std.vector_wstring* ptrCollValue = (std.vector_wstring*)((byte*)i_theVar + 132);
+        ReleaseWStringVector(ptrCollValue);
         *(int*)i_theVar = 6;
-        PushBackWString((std.vector_wstring*)ptrCollValue, i_ustrValue);
+        PushBackWString(ptrCollValue, i_ustrValue);
     }
 
     internal static unsafe void InitializeMVDT(clsSingleVar* i_theVar, clsDateTime* i_dtValue)
@@ -285,11 +285,11 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IteratorNotEqual(std.vector_clsSingleVar.const_iterator* i_iterLHS, std.vector_clsSingleVar.const_iterator* i_iterRHS)
     {
-        uint ptrContainer = (uint)(*(int*)i_iterLHS);
+        int ptrContainer = *(int*)i_iterLHS;
         // Both iterators must carry the same non-null container word at offset 0, or the
         // invalid-parameter handler is called. The position words at offset 4 are compared after
         // that.
-        if (ptrContainer == 0u || (int)ptrContainer != *(int*)i_iterRHS)
+        if (ptrContainer == 0 || ptrContainer != *(int*)i_iterRHS)
         {
             _invalid_parameter_noinfo();
         }
@@ -302,7 +302,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ConstructSingleVar(std.allocator_clsSingleVar* i_ptrThis, clsSingleVar* _Ptr, clsSingleVar* _Val)
     {
-        void* ptrMemory = (void*)_Ptr;
+        void* ptrMemory = _Ptr;
         bool bolConstructed = false;
         try
         {
@@ -318,15 +318,14 @@ internal partial class Module1
         {
             if (!bolConstructed)
             {
-                delete((void*)_Ptr, ptrMemory);
+                delete(_Ptr, ptrMemory);
             }
         }
     }
 
     internal static unsafe void InsertRange(std.vector_clsSingleVar* i_ptrThis, std.vector_clsSingleVar.const_iterator _Where, std.vector_clsSingleVar.const_iterator _First, std.vector_clsSingleVar.const_iterator _Last)
     {
-        std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
-        InsertForwardRange(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
+        InsertForwardRange(i_ptrThis, _Where, _First, _Last, default(std.forward_iterator_tag));
     }
 
     /// <summary>
@@ -358,7 +357,7 @@ internal partial class Module1
         {
             clsDynamicWindow* ptrChild = (clsDynamicWindow*)ptrWindow;
             DemolishDynamicWindow(ptrChild);
-            delete((void*)ptrChild);
+            delete(ptrChild);
         }
         *(int*)((byte*)i_ptrThis + 56) = 0;
     }
@@ -375,8 +374,7 @@ internal partial class Module1
 
     internal static unsafe std.vector_clsSingleVar.iterator* EraseMultiVarValue(clsMultiVar* i_ptrThis, std.vector_clsSingleVar.iterator* __that, std.vector_clsSingleVar.iterator i_iterVar)
     {
-        std.vector_clsSingleVar.const_iterator iterCopy = i_iterVar;
-        EraseSingleVar((std.vector_clsSingleVar*)i_ptrThis, __that, iterCopy);
+        EraseSingleVar((std.vector_clsSingleVar*)i_ptrThis, __that, i_iterVar);
         return __that;
     }
 
@@ -435,8 +433,7 @@ internal partial class Module1
 
     internal static unsafe void InsertRange(std.vector_wstring* i_ptrThis, std.vector_wstring.const_iterator _Where, std.vector_wstring.iterator _First, std.vector_wstring.iterator _Last)
     {
-        std.forward_iterator_tag forward_iterator_tag = default(std.forward_iterator_tag);
-        InsertForwardRange(i_ptrThis, _Where, _First, _Last, forward_iterator_tag);
+        InsertForwardRange(i_ptrThis, _Where, _First, _Last, default(std.forward_iterator_tag));
     }
 
     internal static unsafe clsFMPScriptItem* CopyScriptItems(clsFMPScriptItem* _First, clsFMPScriptItem* _Last, clsFMPScriptItem* _Dest)
@@ -573,7 +570,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void CopyPluginVersionInfo(clsUnicodeStr_Base* i_ptrThis)
     {
-        if ((void*)g_ustrPluginVersionStr != (void*)i_ptrThis && g_ustrPluginVersionStr != null)
+        if (g_ustrPluginVersionStr != i_ptrThis && g_ustrPluginVersionStr != null)
         {
             AssignWString((std.wstring*)((byte*)i_ptrThis + 304), (std.wstring*)((byte*)g_ustrPluginVersionStr + 304));
             AssignWString((std.wstring*)((byte*)i_ptrThis + 332), (std.wstring*)((byte*)g_ustrPluginVersionStr + 332));
@@ -599,7 +596,7 @@ internal partial class Module1
     /// Bit 0 of the flag decides whether the memory itself is freed. Otherwise the object is only
     /// torn down and the same pointer is returned.
     /// </summary>
-    internal static unsafe void* DemolishXTimer(XTimer* i_ptrThis, uint i_dblDeleteFlag)
+    internal static unsafe void* DemolishXTimer(XTimer* i_ptrThis, uint i_lngDeleteFlag)
     {
         *((sbyte*)i_ptrThis + 12) = 0;
         StopXTimer(i_ptrThis);
@@ -611,11 +608,11 @@ internal partial class Module1
             // running, so the object is not freed under it.
             DeleteTimerQueueTimer(g_timerQueue, hTimer, -1);
         }
-        if ((i_dblDeleteFlag & 1u) != 0u)
+        if ((i_lngDeleteFlag & 1u) != 0u)
         {
-            delete((void*)i_ptrThis);
+            delete(i_ptrThis);
         }
-        return (void*)i_ptrThis;
+        return i_ptrThis;
     }
 
     /// <summary>
@@ -687,7 +684,7 @@ internal partial class Module1
                 if (ptrWindow != null)
                 {
                     DemolishDynamicWindow(ptrWindow);
-                    delete((void*)ptrWindow);
+                    delete(ptrWindow);
                 }
                 *(int*)((byte*)i_ptrThis + 848) = 0;
             }
@@ -760,13 +757,13 @@ internal partial class Module1
             case enumPathStyle.PathStyle_URL:
                 // IsWStringEmpty is tested first, so the last character is read only when IsWStringEmpty
                 // returns false.
-                if (IsWStringEmpty(io_ustrPath) || *(ushort*)GetWStringCharAt(io_ustrPath, GetWStringLength(io_ustrPath) - 1u) != '/')
+                if (IsWStringEmpty(io_ustrPath) || *GetWStringCharAt(io_ustrPath, GetWStringLength(io_ustrPath) - 1u) != '/')
                 {
                     AppendWStringChar(io_ustrPath, '/');
                 }
                 break;
             case enumPathStyle.PathStyle_Windows:
-                if (IsWStringEmpty(io_ustrPath) || *(ushort*)GetWStringCharAt(io_ustrPath, GetWStringLength(io_ustrPath) - 1u) != '\\')
+                if (IsWStringEmpty(io_ustrPath) || *GetWStringCharAt(io_ustrPath, GetWStringLength(io_ustrPath) - 1u) != '\\')
                 {
                     AppendWStringChar(io_ustrPath, '\\');
                 }
@@ -868,7 +865,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SeekStream(XStream* i_ptrThis, long i_intPos, int i_intDir)
+    internal static unsafe bool SeekStream(XStream* i_ptrThis, long i_lngPos, int i_intDir)
     {
         // The fields at +24 and +52 go through ReleaseWString on every call, whatever the direction.
         ReleaseWString((std.wstring*)((byte*)i_ptrThis + 24));
@@ -882,9 +879,9 @@ internal partial class Module1
         {
             case 0:
                 lngLength = *(long*)((byte*)i_ptrThis + 8);
-                if (i_intPos < lngLength)
+                if (i_lngPos < lngLength)
                 {
-                    *(long*)((byte*)i_ptrThis + 16) = i_intPos;
+                    *(long*)((byte*)i_ptrThis + 16) = i_lngPos;
                 }
                 else
                 {
@@ -895,14 +892,14 @@ internal partial class Module1
                 // The sign of the offset is ignored here: 30 and -30 both give length - 30, e.g.
                 // 70 for length 100. An offset at or beyond the length gives 0, and Math.Abs
                 // throws OverflowException for long.MinValue.
-                if (i_intPos > 0L)
+                if (i_lngPos > 0L)
                 {
-                    i_intPos = -i_intPos;
+                    i_lngPos = -i_lngPos;
                 }
                 lngLength = *(long*)((byte*)i_ptrThis + 8);
-                if (Math.Abs(i_intPos) < lngLength)
+                if (Math.Abs(i_lngPos) < lngLength)
                 {
-                    *(long*)((byte*)i_ptrThis + 16) = lngLength + i_intPos;
+                    *(long*)((byte*)i_ptrThis + 16) = lngLength + i_lngPos;
                 }
                 else
                 {
@@ -910,10 +907,10 @@ internal partial class Module1
                 }
                 break;
             case 2:
-                lngNewPos = *(long*)((byte*)i_ptrThis + 16) + i_intPos;
+                lngNewPos = *(long*)((byte*)i_ptrThis + 16) + i_lngPos;
                 // Forward moves stop at the length and backward moves stop at 0. Position 90 of
                 // 100 plus 20 gives 100, and position 10 minus 20 gives 0.
-                if (i_intPos >= 0L)
+                if (i_lngPos >= 0L)
                 {
                     lngLength = *(long*)((byte*)i_ptrThis + 8);
                     if (lngNewPos < lngLength)
@@ -1036,9 +1033,9 @@ internal partial class Module1
                     if ((uint)lngNewSize <= (uint)lngCapacity)
                     {
                         int ptrSourceFirst = *(int*)((byte*)_Right + 12);
-                        std.@string* ptrSourceMid = (std.@string*)(lngOldSize * 28 + ptrSourceFirst);
-                        CopyStrings(ptrSourceFirst, (int)ptrSourceMid, ptrMyFirst);
-                        *(int*)((byte*)i_ptrThis + 16) = (int)UninitializedCopyStrings(i_ptrThis, (int)ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
+                        int ptrSourceMid = lngOldSize * 28 + ptrSourceFirst;
+                        CopyStrings(ptrSourceFirst, ptrSourceMid, ptrMyFirst);
+                        *(int*)((byte*)i_ptrThis + 16) = UninitializedCopyStrings(i_ptrThis, ptrSourceMid, *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 16));
                     }
                     else
                     {
@@ -1057,7 +1054,7 @@ internal partial class Module1
                         uint lngCount = (uint)((*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28);
                         if (AllocateStringVector(i_ptrThis, lngCount))
                         {
-                            *(int*)((byte*)i_ptrThis + 16) = (int)UninitializedCopyStrings(i_ptrThis, *(int*)((byte*)_Right + 12), *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 12));
+                            *(int*)((byte*)i_ptrThis + 16) = UninitializedCopyStrings(i_ptrThis, *(int*)((byte*)_Right + 12), *(int*)((byte*)_Right + 16), *(int*)((byte*)i_ptrThis + 12));
                         }
                     }
                 }
